@@ -70,10 +70,9 @@ namespace CallaBex.Diagnostic.AntifraudLaw.Setup
                 // Add the launcher params to actualizar params
                 if (args != null && args.Length > 0)
                 {
-                    // Each argument is appended with a leading space and no quoting, so an
-                    // argument containing spaces reaches the updater split into several.
+                    // Each argument is appended quoted, so one with spaces reaches the relaunch whole.
                     foreach (string arg in args)
-                        updateLibrary._ArgumentsToLaunch += " " + arg;
+                        updateLibrary._ArgumentsToLaunch += " \"" + arg + "\"";
                 }
 
                 updateLibrary.LaunchUpdateProcess();
