@@ -7,7 +7,6 @@ using System.Linq;
 using CallaBex.Diagnostic.AntifraudLaw.DataAccess;
 using CallaBex.Diagnostic.AntifraudLaw.BizRules.Tools;
 using CallaBex.Diagnostic.AntifraudLaw.DataAccess.Factories;
-using CallaBex.Diagnostic.AntifraudLaw.DataAccess.Dao;
 
 namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
 {

@@ -1,11 +1,10 @@
-using CallaBex.Diagnostic.AntifraudLaw.BizRules.UIHelpers;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Diagnostics.Contracts;
 using System.IO;
 using System.Windows;
-using CallaBex.Diagnostic.AntifraudLaw.BizRules.Diagnostics.Json;
+using Diagnostics = CallaBex.Diagnostic.AntifraudLaw.BizRules;
 using HtmlAgilityPack;
 
 
@@ -165,10 +164,10 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
 
                     // Añadimos las empresas seleccionadas
                     htmlContent += "<br><br><b>Empresas incluidas en el diagnóstico: </b><br><br>";
-                    if (Settings.productoDiagnosticoDestino != Settings.PRODUCTOSAGE.A3ASESOR)
+                    if (Settings.productoDiagnosticoDestino != Settings.DiagnosticTargetProduct.Sage50)
                     {
                         htmlContent += "&nbsp;&nbsp;&nbsp;&nbsp;*&nbsp;";
-                        // Outside A3ASESOR the server and database come only from the first
+                        // Outside S50 the server and database come only from the first
                         // selected company. An empty list throws here, and the catch turns that
                         // into a false return with no file written.
                         htmlContent += "Servidor: " + selectedCompanies[0].grupoEmpresaS50 + " -  Base de datos: " + selectedCompanies[0].sqlDatabase + " <br> ";
@@ -176,10 +175,10 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
 
                     foreach (Diagnostics.DiagnosticBase.SourceCompanyDataForTesting enterprise in selectedCompanies)
                     {
-                        // The group prefix is only added for A3ASESOR entries that have a group.
+                        // The group prefix is only added for S50 entries that have a group.
                         // Every other entry is listed without the leading bullet.
                         if (!string.IsNullOrWhiteSpace(enterprise.grupoEmpresaS50)
-                                                    && Settings.productoDiagnosticoDestino == Settings.PRODUCTOSAGE.A3ASESOR)
+                                                    && Settings.productoDiagnosticoDestino == Settings.DiagnosticTargetProduct.Sage50)
                         {
                             htmlContent += "&nbsp;&nbsp;&nbsp;&nbsp;*&nbsp;";
                             htmlContent += "Grupo " + enterprise.grupoEmpresaS50 + " - ";

@@ -417,7 +417,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
                     // critical check that is not also on that list never stops the run.
                     if (this._diagnosticsToIgnoreIfOK.Contains(diagnostic.GetType()))
                     {
-                        if (result.DiagnosticTestResult != TestResult.Ok)
+                        if (result.DiagnosticTestResult != TestResult.OK)
                         {
                             diagnosticResults.Add(result);
                             if (this._diagnosticsCriticalToAbortProcess.Contains(diagnostic.GetType()))

@@ -213,7 +213,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
                         this._originCompaniesToTest);
                     if (this._diagnosticsToIgnoreIfOK.Contains(diagnostic.GetType()))
                     {
-                        if (result.DiagnosticTestResult != TestResult.Ok)
+                        if (result.DiagnosticTestResult != TestResult.OK)
                         {
                             diagnosticResults.Add(result);
                             // Because of the break, the results list holds only the checks that

@@ -55,7 +55,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
 
             // Every module library is compared against this one version, so it is read once
             // outside the loops.
-            string sVerLibreria50 = IniAndExeTools.GetVersionLibreria50(Path.Combine(PathSage50Terminal, "librerias\\sage.ew.functions.dll"));
+            string sVerLibreria50 = IniAndExeTools.GetVersionLibreria50(Path.Combine(PathSage50Terminal, DiagnosticsBizRuleS50.FunctionsLibrary));
 
 
             ConsultasEmpresaS50 datConsultas = new ConsultasEmpresaS50();

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 
 using CallaBex.Diagnostic.AntifraudLaw.DataAccess;
 using CallaBex.Diagnostic.AntifraudLaw.DataAccess.Factories;
-using CallaBex.Diagnostic.AntifraudLaw.Utilidades;
 
 namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
 {

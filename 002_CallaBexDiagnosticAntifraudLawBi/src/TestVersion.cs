@@ -77,7 +77,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
 
             // Failure occurs only when the installed version is strictly lower; an equal or newer
             // version passes.
-            if (GetVersionMainExe50_2026Compatible(Path.Combine(PathSage50Terminal, "librerias\\sage.ew.functions.dll"), out bool x) < nVersion)
+            if (GetVersionMainExe50_2026Compatible(Path.Combine(PathSage50Terminal, DiagnosticsBizRuleS50.FunctionsLibrary), out bool x) < nVersion)
             {
                 test = false;
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using CallaBex.Diagnostic.AntifraudLaw.DataAccess;
 using CallaBex.Diagnostic.AntifraudLaw.DataAccess.Factories;
 
 namespace CallaBex.Diagnostic.AntifraudLaw.BizRules

@@ -125,8 +125,8 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
             {
                 testResultTable._body = "Add-On Impasivencom no está instalado.";
                 testResult.DiagnosticResultText = new List<IndividualTestResult>() { testResultTable };
-                testResult.DiagnosticTestResult = DiagnosticBase.TestResult.OK;
-                testResult.DiagnosticColor = DiagnosticBase.TestResultColor.Green;
+                testResult.DiagnosticTestResult = TestResult.OK;
+                testResult.DiagnosticColor = TestResultColor.Green;
                 testResult.DiagnosticSeverityValue = 0;
             }
             else
@@ -136,8 +136,8 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
                 testResultTable._body = "Se ha detectado que tiene instalado el Add-on Importador Excel de facturas en asientos. Será necesario utilizar una serie marcada como \"No certificable\" para su correcto registro en Sage 50. El Addon Importador Excel de facturas en asientos se actualizará automáticamente para que pueda configurar una serie de facturación y automatizar su asignación, le informaremos cuando esté disponible.";
 
                 testResult.DiagnosticResultText = new List<IndividualTestResult>() { testResultTable };
-                testResult.DiagnosticTestResult = DiagnosticBase.TestResult.Warning;
-                testResult.DiagnosticColor = DiagnosticBase.TestResultColor.Blue;
+                testResult.DiagnosticTestResult = TestResult.Warning;
+                testResult.DiagnosticColor = TestResultColor.Blue;
                 testResult.DiagnosticSeverityValue = 0;
             }
 
@@ -238,8 +238,8 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
             {
                 testResultTable._body = "Add-On importación de Facturas no está instalado.";
                 testResult.DiagnosticResultText = new List<IndividualTestResult>() { testResultTable };
-                testResult.DiagnosticTestResult = DiagnosticBase.TestResult.OK;
-                testResult.DiagnosticColor = DiagnosticBase.TestResultColor.Green;
+                testResult.DiagnosticTestResult = TestResult.OK;
+                testResult.DiagnosticColor = TestResultColor.Green;
                 testResult.DiagnosticSeverityValue = 0;
             }
             else
@@ -249,8 +249,8 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
                 testResultTable._body = "Se ha detectado que tiene instalado el Add-on Importador de documentos. Si lo utilizas para importar facturas de venta generadas por otra aplicación, será necesario utilizar una serie marcada como \"No certificable\" para su correcto registro en Sage 50. El Add-on Importador de documentos se actualizará automáticamente para que pueda configurar una serie de facturación y automatizar su asignación, le informaremos cuando esté disponible.";
 
                 testResult.DiagnosticResultText = new List<IndividualTestResult>() { testResultTable };
-                testResult.DiagnosticTestResult = DiagnosticBase.TestResult.Warning;
-                testResult.DiagnosticColor = DiagnosticBase.TestResultColor.Blue;
+                testResult.DiagnosticTestResult = TestResult.Warning;
+                testResult.DiagnosticColor = TestResultColor.Blue;
                 testResult.DiagnosticSeverityValue = 0;
             }
 
@@ -348,8 +348,8 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
             {
                 testResultTable._body = "Add-On eConnect no está instalado.";
                 testResult.DiagnosticResultText = new List<IndividualTestResult>() { testResultTable };
-                testResult.DiagnosticTestResult = DiagnosticBase.TestResult.OK;
-                testResult.DiagnosticColor = DiagnosticBase.TestResultColor.Green;
+                testResult.DiagnosticTestResult = TestResult.OK;
+                testResult.DiagnosticColor = TestResultColor.Green;
                 testResult.DiagnosticSeverityValue = 0;
             }
             else
@@ -358,10 +358,10 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
                 testResultTable._body = "Se ha detectado que tiene instalado el Add-on Econnect. Si lo utilizas para importar facturas de venta o albaranes de venta con factura debes migrar al Add-on Econnector.<br/>Ponte en contacto con Sage o tu Partner.";
 
                 testResult.DiagnosticResultText = new List<IndividualTestResult>() { testResultTable };
-                testResult.DiagnosticTestResult = DiagnosticBase.TestResult.Warning;
+                testResult.DiagnosticTestResult = TestResult.Warning;
                 // Orange is used here instead of blue, which sets eConnect apart from the add-ons
                 // that only need a non-certifiable series. Severity still stays 0.
-                testResult.DiagnosticColor = DiagnosticBase.TestResultColor.Orange;
+                testResult.DiagnosticColor = TestResultColor.Orange;
                 testResult.DiagnosticSeverityValue = 0;
             }
 
@@ -459,8 +459,8 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
             {
                 testResultTable._body = "Add-On XDiario no está instalado.";
                 testResult.DiagnosticResultText = new List<IndividualTestResult>() { testResultTable };
-                testResult.DiagnosticTestResult = DiagnosticBase.TestResult.OK;
-                testResult.DiagnosticColor = DiagnosticBase.TestResultColor.Green;
+                testResult.DiagnosticTestResult = TestResult.OK;
+                testResult.DiagnosticColor = TestResultColor.Green;
                 testResult.DiagnosticSeverityValue = 0;
             }
             else
@@ -468,8 +468,8 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
                 testResultTable._body = "Se ha detectado que tiene instalado el Add-on XDIARIO. Si lo utilizas para importar asientos de facturas de venta generadas por otra aplicación, será necesario utilizar una serie marcada como \"No certificable\" para su correcto registro en Sage 50. El Add-on XDIARIO se actualizará automáticamente para que pueda configurar una serie de facturación y automatizar su asignación, le informaremos cuando esté disponible.";
 
                 testResult.DiagnosticResultText = new List<IndividualTestResult>() { testResultTable };
-                testResult.DiagnosticTestResult = DiagnosticBase.TestResult.Warning;
-                testResult.DiagnosticColor = DiagnosticBase.TestResultColor.Blue;
+                testResult.DiagnosticTestResult = TestResult.Warning;
+                testResult.DiagnosticColor = TestResultColor.Blue;
                 testResult.DiagnosticSeverityValue = 0;
             }
 

@@ -1,0 +1,52 @@
+using System.IO;
+using CallaBex.Diagnostic.AntifraudLaw.BizRules;
+using CallaBex.Diagnostic.AntifraudLaw.BizRules.Tools;
+using Xunit;
+
+namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
+{
+    public class SettingsTests
+    {
+        [Fact]
+        public void SavedClientPathIsLoadedBackOnlyWhileItsFolderExists()
+        {
+            string terminal = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            Settings.SaveCurrentPaths(terminal);
+            Settings.LoadSavedPaths(out string saved);
+            Assert.Equal(terminal, saved);
+
+            Directory.Delete(terminal);
+            Settings.LoadSavedPaths(out saved);
+            Assert.Equal("", saved);
+        }
+
+        [Fact]
+        public void SetupFileGivesTheTerminalAndServerPaths()
+        {
+            string setupFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            File.WriteAllText(setupFile, "<SettingsSetup><PathSage50Terminal>/sage/terminal</PathSage50Terminal><PathSage50Server>/sage/servidor</PathSage50Server></SettingsSetup>");
+            SettingsSetup setup = Settings.LoadInstance(setupFile);
+            Assert.Equal("/sage/terminal", setup.PathSage50Terminal);
+            Assert.Equal("/sage/servidor", setup.PathSage50Server);
+        }
+
+        [Fact]
+        public void VisualConfigurationIsCreatedForTheBusinessUnitOfTheAppSettings()
+        {
+            ConfigFileManagerDeprecated.DeleteCurrentVisualConfig();
+            Assert.Equal(ConfigFileManagerDeprecated.AvailableBusinessUnits.Canal, ConfigFileManagerDeprecated.selectedBusinessUnit);
+            Assert.Equal("900 000 002", ConfigFileManagerDeprecated.currentVisualElements[ConfigFileManagerDeprecated.CustomizedVisualControls.Phone]);
+            string file = Path.Combine(SavedResultsTests.BizRulesFolder, "VisualConfig_C.xml");
+            Assert.Contains("UrlGuiaCanal.html", File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void ValidatedCompaniesAreRecordedInTheirFile()
+        {
+            DiagnosticsValidatedCompanies.ValidateCompany("2024AA-01");
+            Assert.True(DiagnosticsValidatedCompanies.IsCompanyValidated("2024AA-01"));
+            Assert.False(DiagnosticsValidatedCompanies.IsCompanyValidated("2024AA-02"));
+            Assert.Contains("\"2024AA-01\":true", File.ReadAllText("ValidatedCompanies.json"));
+        }
+    }
+}
