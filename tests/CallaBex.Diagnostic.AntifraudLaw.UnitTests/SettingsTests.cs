@@ -43,10 +43,10 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
         [Fact]
         public void ValidatedCompaniesAreRecordedInTheirFile()
         {
-            DiagnosticsValidatedCompanies.ValidateCompany("2024AA-01");
-            Assert.True(DiagnosticsValidatedCompanies.IsCompanyValidated("2024AA-01"));
-            Assert.False(DiagnosticsValidatedCompanies.IsCompanyValidated("2024AA-02"));
-            Assert.Contains("\"2024AA-01\":true", File.ReadAllText("ValidatedCompanies.json"));
+            DiagnosticsValidatedCompanies.ValidateCompany("9999ZZ-01");
+            Assert.True(DiagnosticsValidatedCompanies.IsCompanyValidated("9999ZZ-01"));
+            Assert.False(DiagnosticsValidatedCompanies.IsCompanyValidated("9999ZZ-02"));
+            Assert.Contains("\"9999ZZ-01\":true", File.ReadAllText("ValidatedCompanies.json"));
         }
     }
 }

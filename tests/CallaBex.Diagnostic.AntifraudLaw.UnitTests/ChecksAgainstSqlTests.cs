@@ -1,0 +1,101 @@
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using CallaBex.Diagnostic.AntifraudLaw.BizRules;
+using Xunit;
+
+namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
+{
+    [Collection("SQL")]
+    public class ChecksAgainstSqlTests
+    {
+        private readonly SqlStandIn _sql;
+
+        public ChecksAgainstSqlTests(SqlStandIn sql)
+        {
+            _sql = sql;
+            _sql.Load("S50.sql");
+            _sql.Load("S200.sql");
+        }
+
+        private static DiagnosticResult Named(IList<DiagnosticResult> results, string name) => results.Single(result => result.DiagnosticName == name);
+
+        internal static string Terminal(SqlStandIn sql)
+        {
+            string terminal = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "terminal-" + Path.GetRandomFileName())).FullName;
+            File.WriteAllLines(Path.Combine(terminal, "config.ini"), new[] { "[SERVIDOR]", "/srv/s50", "[SQL_SERVIDOR]", sql.Server, "[SQL_USUARIO]", SqlStandIn.User, "[SQL_PASSWORD]", SqlStandIn.Password });
+            return terminal;
+        }
+
+        [Fact]
+        public void S50CompanyListHoldsEveryGroupAndFiscalYearWithItsValidation()
+        {
+            DiagnosticsValidatedCompanies.ValidateCompany("2025AA-01");
+            DiagnosticsBizRuleS50 s50 = DiagnosticsBizRuleS50.Instance;
+            s50.PathSage50Terminal = Terminal(_sql);
+            DataTable companies = s50.GetEmpresasS50(true, true, true, true);
+
+            Assert.Equal(new[] { "0001 Grupo Uno 2024AA 01 Alfa SL No", "0001 Grupo Uno 2024AA 02 Beta SL No", "0001 Grupo Uno 2025AA 01 Alfa SL Sí", "0002 Grupo Dos 2024BB 01 Gamma SL No" },
+                companies.Rows.Cast<DataRow>().Select(row => $"{row["grupo"]} {row["NombreGrupo"]} {row["basedatos"]} {row["codigo"]} {row["nombre"]} {row["validada"]}"));
+            Assert.Same(companies, s50.GetEmpresasS50(false, false, true, true));
+            companies.Rows[1]["sel"] = false;
+            Assert.Equal(new[] { "2024AA-01", "2025AA-01", "2024BB-01" }, s50.GetSelectedCompanies().Select(company => company.id));
+            Assert.True(s50.CompaniesHaveBeenValidated());
+        }
+
+        [Fact]
+        public void S50RunPassesAndFailsChecksOnTheSqlDataAndReportsFailedQueries()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("es-ES");
+            try
+            {
+                var companies = new List<DiagnosticBase.SourceCompanyDataForTesting>
+                {
+                    new DiagnosticBase.SourceCompanyDataForTesting { grupoEmpresaS50 = "0001", codigoEmpresa = "01", nombreEmpresa = "Alfa SL", sqlDatabase = "2024AA" },
+                    new DiagnosticBase.SourceCompanyDataForTesting { grupoEmpresaS50 = "0001", codigoEmpresa = "02", nombreEmpresa = "Beta SL", sqlDatabase = "2024AA" }
+                };
+                IList<DiagnosticResult> results = new DiagnosticsManagerS50(_sql.Server, SqlStandIn.User, SqlStandIn.Password, companies, null).RunDiagnostics();
+
+                Assert.Equal(TestResult.OK, Named(results, "Nuevo sistema de seguridad en personalizaciones").DiagnosticTestResult);
+                DiagnosticResult duplicated = Named(results, "Varias empresas con mismo nombre y/o NIF");
+                Assert.Equal(TestResult.Error, duplicated.DiagnosticTestResult);
+                Assert.StartsWith("Existen empresas duplicadas.", duplicated.DiagnosticResultText[0]._body);
+                Assert.Equal(TestResult.Warning, Named(results, "Creación de documentos usando Add-on Importador de documentos").DiagnosticTestResult);
+
+                // A check whose query fails gives an Error result with the server's message, and the
+                // run goes on to the checks after it.
+                DiagnosticResult failed = Named(results, "Diseños para impresión de facturas de venta personalizados");
+                Assert.Equal(TestResult.Error, failed.DiagnosticTestResult);
+                Assert.StartsWith("Mensaje devuelto: Invalid object name 'REPLAN'.", failed.DiagnosticResultText[0]._body);
+                Assert.Equal("Importación de asientos de factura de venta usando Add-on Importador Excel de facturas en asientos", results.Last().DiagnosticName);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void S200RunIncludesTheProjectAndExpedientCalculationChecks()
+        {
+            Settings.productoDiagnosticoDestino = Settings.DiagnosticTargetProduct.Sage200;
+            var companies = new List<DiagnosticBase.SourceCompanyDataForTesting>
+            {
+                new DiagnosticBase.SourceCompanyDataForTesting { grupoEmpresaS50 = _sql.Server, codigoEmpresa = "1", sqlDatabase = "S200DB" },
+                new DiagnosticBase.SourceCompanyDataForTesting { grupoEmpresaS50 = _sql.Server, codigoEmpresa = "2", sqlDatabase = "S200DB" }
+            };
+            IList<DiagnosticResult> results = new DiagnosticsManagerS200(_sql.Server, SqlStandIn.User, SqlStandIn.Password, companies, null).RunDiagnostics();
+            Settings.productoDiagnosticoDestino = Settings.DiagnosticTargetProduct.Sage50;
+
+            DiagnosticResult projects = Named(results, "Cálculo de proyectos");
+            Assert.Equal(TestResult.Error, projects.DiagnosticTestResult);
+            Assert.Contains("PROYECTOS: <br/>1 - Gamma SA<br/>", projects.DiagnosticResultText[0]._body);
+            Assert.Equal(TestResult.OK, Named(results, "Cálculo de expedientes").DiagnosticTestResult);
+            Assert.Equal(TestResult.OK, Named(results, "Cálculo de ofertas de venta").DiagnosticTestResult);
+        }
+    }
+}
