@@ -19,7 +19,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
     /// </summary>
     public class DiagnosticsBizRuleS50
     {
-        internal const string FunctionsLibrary = "librerias\\sage.ew.functions.dll";
+        public const string FunctionsLibrary = "librerias\\sage.ew.functions.dll";
         private const string TerminalConfigFile = "config.ini";
         private const string SetupFile = "SettingsSetup.xml";
 

@@ -26,6 +26,10 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
         {
             get
             {
+                // The exe's configuration may name the services' address (DiagnosticsServicesUrl).
+                string configuredUrl = System.Configuration.ConfigurationManager.AppSettings["DiagnosticsServicesUrl"];
+                if (!string.IsNullOrWhiteSpace(configuredUrl))
+                    return configuredUrl;
                 // STAGING is never returned by GetCurrentEnvironment, but selecting it would throw
                 // here.
                 ServicesEnvironment currentEnvironment = GetCurrentEnvironment();

@@ -21,7 +21,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
             _sql.Load("S200.sql");
         }
 
-        private static DiagnosticResult Named(IList<DiagnosticResult> results, string name) => results.Single(result => result.DiagnosticName == name);
+        internal static DiagnosticResult Named(IList<DiagnosticResult> results, string name) => results.Single(result => result.DiagnosticName == name);
 
         internal static string Terminal(SqlStandIn sql)
         {
@@ -46,8 +46,11 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
             Assert.True(s50.CompaniesHaveBeenValidated());
         }
 
-        [Fact]
-        public void S50RunPassesAndFailsChecksOnTheSqlDataAndReportsFailedQueries()
+        /// <summary>
+        /// Runs the S50 checks on the two companies of group 0001 in 2024AA, with the Spanish
+        /// regional settings that the first check asks for.
+        /// </summary>
+        internal static IList<DiagnosticResult> RunS50(SqlStandIn sql)
         {
             CultureInfo culture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = new CultureInfo("es-ES");
@@ -58,25 +61,31 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
                     new DiagnosticBase.SourceCompanyDataForTesting { grupoEmpresaS50 = "0001", codigoEmpresa = "01", nombreEmpresa = "Alfa SL", sqlDatabase = "2024AA" },
                     new DiagnosticBase.SourceCompanyDataForTesting { grupoEmpresaS50 = "0001", codigoEmpresa = "02", nombreEmpresa = "Beta SL", sqlDatabase = "2024AA" }
                 };
-                IList<DiagnosticResult> results = new DiagnosticsManagerS50(_sql.Server, SqlStandIn.User, SqlStandIn.Password, companies, null).RunDiagnostics();
-
-                Assert.Equal(TestResult.OK, Named(results, "Nuevo sistema de seguridad en personalizaciones").DiagnosticTestResult);
-                DiagnosticResult duplicated = Named(results, "Varias empresas con mismo nombre y/o NIF");
-                Assert.Equal(TestResult.Error, duplicated.DiagnosticTestResult);
-                Assert.StartsWith("Existen empresas duplicadas.", duplicated.DiagnosticResultText[0]._body);
-                Assert.Equal(TestResult.Warning, Named(results, "Creación de documentos usando Add-on Importador de documentos").DiagnosticTestResult);
-
-                // A check whose query fails gives an Error result with the server's message, and the
-                // run goes on to the checks after it.
-                DiagnosticResult failed = Named(results, "Diseños para impresión de facturas de venta personalizados");
-                Assert.Equal(TestResult.Error, failed.DiagnosticTestResult);
-                Assert.StartsWith("Mensaje devuelto: Invalid object name 'REPLAN'.", failed.DiagnosticResultText[0]._body);
-                Assert.Equal("Importación de asientos de factura de venta usando Add-on Importador Excel de facturas en asientos", results.Last().DiagnosticName);
+                return new DiagnosticsManagerS50(sql.Server, SqlStandIn.User, SqlStandIn.Password, companies, null).RunDiagnostics();
             }
             finally
             {
                 Thread.CurrentThread.CurrentCulture = culture;
             }
+        }
+
+        [Fact]
+        public void S50RunPassesAndFailsChecksOnTheSqlDataAndReportsFailedQueries()
+        {
+            IList<DiagnosticResult> results = RunS50(_sql);
+
+            Assert.Equal(TestResult.OK, Named(results, "Nuevo sistema de seguridad en personalizaciones").DiagnosticTestResult);
+            DiagnosticResult duplicated = Named(results, "Varias empresas con mismo nombre y/o NIF");
+            Assert.Equal(TestResult.Error, duplicated.DiagnosticTestResult);
+            Assert.StartsWith("Existen empresas duplicadas.", duplicated.DiagnosticResultText[0]._body);
+            Assert.Equal(TestResult.Warning, Named(results, "Creación de documentos usando Add-on Importador de documentos").DiagnosticTestResult);
+
+            // A check whose query fails gives an Error result with the server's message, and the
+            // run goes on to the checks after it.
+            DiagnosticResult failed = Named(results, "Diseños para impresión de facturas de venta personalizados");
+            Assert.Equal(TestResult.Error, failed.DiagnosticTestResult);
+            Assert.StartsWith("Mensaje devuelto: Invalid object name 'REPLAN'.", failed.DiagnosticResultText[0]._body);
+            Assert.Equal("Importación de asientos de factura de venta usando Add-on Importador Excel de facturas en asientos", results.Last().DiagnosticName);
         }
 
         [Fact]

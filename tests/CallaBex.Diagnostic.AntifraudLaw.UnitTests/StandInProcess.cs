@@ -1,0 +1,45 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
+{
+    /// <summary>
+    /// Starts a stand-in of stubs/ on a port of 127.0.0.1, a free one unless given, and stops it
+    /// when disposed.
+    /// </summary>
+    public abstract class StandInProcess : IDisposable
+    {
+        private Process _process;
+        protected int Port { get; private set; }
+
+        protected void Start(string name, string arguments, int port = 0)
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, port);
+            probe.Start();
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            string root = Path.GetDirectoryName(typeof(StandInProcess).Assembly.Location);
+            while (!File.Exists(Path.Combine(root, "CallaBex.Diagnostic.AntifraudLaw.slnx")))
+                root = Path.GetDirectoryName(root);
+            string program = Path.Combine(root, "stubs", name, "bin", name + "StandIn.dll");
+            _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{program}\" {Port} {arguments}") { UseShellExecute = false, RedirectStandardOutput = true });
+            for (int i = 0; i < 100; i++)
+            {
+                try { using (new TcpClient("127.0.0.1", Port)) return; }
+                catch (SocketException) { Thread.Sleep(100); }
+            }
+        }
+
+        protected static string NewFolder(string prefix) => Path.Combine(Path.GetTempPath(), prefix + Path.GetRandomFileName());
+
+        public void Dispose()
+        {
+            _process.Kill();
+            _process.WaitForExit();
+        }
+    }
+}
