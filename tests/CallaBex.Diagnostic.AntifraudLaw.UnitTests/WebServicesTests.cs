@@ -21,6 +21,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
         [Fact]
         public void RunIsPostedWithItsResultsAndGlobalResult()
         {
+            DiagnosticsSavedResultsManager.ResultsHaveBeenValidated = false;
             using (WebServicesStandIn service = new WebServicesStandIn("50.7790.0"))
             {
                 List<string> errors = new List<string>();

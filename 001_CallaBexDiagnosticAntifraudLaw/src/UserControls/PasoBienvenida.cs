@@ -29,7 +29,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
                 // btn_Sage200 keeps its Location while hidden, so it serves as the slot that moves
                 // the single remaining button into the middle.
                 this.btn_Sage50.Location = new Point(btn_Sage200.Location.X, btn_Sage200.Location.Y);
-                Settings.productoDiagnosticoDestino = Settings.DiagnosticTargetProduct.CONTAPLUS;
+                Settings.productoDiagnosticoDestino = Settings.DiagnosticTargetProduct.Sage50;
             }
             // Runs after the pathS50 check, so when both parameters are present this branch
             // decides which button stays visible and which product is set. Any VersionApp value
@@ -40,25 +40,25 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
                 {
                     this.btn_Sage50.Visible = false;
                     this.btn_SageDespachos.Visible = false;
-                    Settings.productoDiagnosticoDestino = Settings.DiagnosticTargetProduct.CONTAPLUS200;
+                    Settings.productoDiagnosticoDestino = Settings.DiagnosticTargetProduct.Sage200;
                 }
                 else
                 {
                     this.btn_Sage50.Visible = false;
                     this.btn_Sage200.Visible = false;
                     this.btn_SageDespachos.Location = new Point(btn_Sage200.Location.X, btn_Sage200.Location.Y);
-                    Settings.productoDiagnosticoDestino = Settings.DiagnosticTargetProduct.DESPACHOS;
+                    Settings.productoDiagnosticoDestino = Settings.DiagnosticTargetProduct.SageDespachos;
                 }
             }
             // This replays the matching click handler to draw the selection border, because the
             // designer gives all three buttons a LightGray border. If neither parameter is
             // present, the product already held in Settings decides. The handlers ignore sender
             // and e, so null is accepted.
-            if (Settings.productoDiagnosticoDestino == Settings.DiagnosticTargetProduct.CONTAPLUS)
+            if (Settings.productoDiagnosticoDestino == Settings.DiagnosticTargetProduct.Sage50)
                 btn_Sage50_Click(null, null);
-            else if (Settings.productoDiagnosticoDestino == Settings.DiagnosticTargetProduct.CONTAPLUS200)
+            else if (Settings.productoDiagnosticoDestino == Settings.DiagnosticTargetProduct.Sage200)
                 btn_Sage200_Click(null, null);
-            else if (Settings.productoDiagnosticoDestino == Settings.DiagnosticTargetProduct.DESPACHOS)
+            else if (Settings.productoDiagnosticoDestino == Settings.DiagnosticTargetProduct.SageDespachos)
                 btn_SageDespachos_Click(null,null);
             this._Titulo = "";
         }
@@ -72,7 +72,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
             this.btn_Sage50.FlatAppearance.BorderColor = System.Drawing.Color.LightGray;
             this.btn_Sage200.FlatAppearance.BorderColor = System.Drawing.Color.White;
             this.btn_SageDespachos.FlatAppearance.BorderColor = System.Drawing.Color.White;
-            Settings.productoDiagnosticoDestino = Settings.DiagnosticTargetProduct.CONTAPLUS;
+            Settings.productoDiagnosticoDestino = Settings.DiagnosticTargetProduct.Sage50;
             this.Refresh();
         }
 
@@ -81,7 +81,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
             this.btn_Sage50.FlatAppearance.BorderColor = System.Drawing.Color.White;
             this.btn_Sage200.FlatAppearance.BorderColor = System.Drawing.Color.LightGray;
             this.btn_SageDespachos.FlatAppearance.BorderColor = System.Drawing.Color.White;
-            Settings.productoDiagnosticoDestino = Settings.DiagnosticTargetProduct.CONTAPLUS200;
+            Settings.productoDiagnosticoDestino = Settings.DiagnosticTargetProduct.Sage200;
             this.Refresh();
         }
 
@@ -90,7 +90,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
             this.btn_Sage50.FlatAppearance.BorderColor = System.Drawing.Color.White;
             this.btn_Sage200.FlatAppearance.BorderColor = System.Drawing.Color.White;
             this.btn_SageDespachos.FlatAppearance.BorderColor = System.Drawing.Color.LightGray;
-            Settings.productoDiagnosticoDestino = Settings.DiagnosticTargetProduct.DESPACHOS;
+            Settings.productoDiagnosticoDestino = Settings.DiagnosticTargetProduct.SageDespachos;
             this.Refresh();
         }
 

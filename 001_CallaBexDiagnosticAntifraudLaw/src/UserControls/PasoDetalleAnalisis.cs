@@ -7,6 +7,7 @@ using CallaBex.S50.WizardBase.UserControls;
 
 using CallaBex.Diagnostic.AntifraudLaw.BizRules;
 using CallaBex.Diagnostic.AntifraudLaw.Properties;
+using Settings = CallaBex.Diagnostic.AntifraudLaw.BizRules.Settings;
 
 namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
 {
@@ -55,12 +56,12 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
         /// </summary>
         public void LoadData()
         {
-            TestResult oTestResult = TestResult.Completed;
+            TestResult oTestResult = TestResult.OK;
 
 
             // The global result decides whether the "validado" column is shown. The column appears
-            // only when the overall result is CompletedWithErrors.
-            if (Settings.productoDiagnosticoDestino == Settings.DiagnosticTargetProduct.S50)
+            // only when the overall result is Validated.
+            if (Settings.productoDiagnosticoDestino == Settings.DiagnosticTargetProduct.Sage50)
             {
                 oTestResult = DiagnosticsSavedResultsManager.GetGlobalResult(oNegocioS50.GetResultsForSendingDiagnostics());
             }
@@ -70,48 +71,48 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
             }
 
             ///si además de OK o error, hay algun error de validación       
-            if (oTestResult == TestResult.CompletedWithErrors)
+            if (oTestResult == TestResult.Validated)
                 dgResult.Columns["validado"].Visible = true;
             else
                 dgResult.Columns["validado"].Visible = false;
 
             
-            if (Settings.productoDiagnosticoDestino == Settings.DiagnosticTargetProduct.S50)
+            if (Settings.productoDiagnosticoDestino == Settings.DiagnosticTargetProduct.Sage50)
             {
                 for (int i = 0; i < oNegocioS50.GetResultsCount(); i++)
                 {
 
-                    // Cancelled checks get no row. Because of this, a grid row index can differ
+                    // Ignored checks get no row. Because of this, a grid row index can differ
                     // from the result index.
-                    if (Convert.ToInt32(oNegocioS50.GetDataFromResults(i, DiagnosticsBizRuleS50.ResultsColumn.IdResult)) !=
-                        Convert.ToInt32(TestResult.Cancelled))
+                    if (Convert.ToInt32(oNegocioS50.GetDataFromResults(i, DiagnosticsBizRuleS50.ResultsColumn.testResult)) !=
+                        Convert.ToInt32(TestResult.Ignore))
                     {
 
                         int row = dgResult.Rows.Add();
                         DataGridViewRow oDataGridRow;
                         oDataGridRow = dgResult.Rows[row];
 
-                        oDataGridRow.Cells["analisis"].Value = oNegocioS50.GetDataFromResults(i, DiagnosticsBizRuleS50.ResultsColumn.TestName).ToString();
+                        oDataGridRow.Cells["analisis"].Value = oNegocioS50.GetDataFromResults(i, DiagnosticsBizRuleS50.ResultsColumn.testName).ToString();
                         // Stores the colour as a plain int. CellFormatting turns it into an icon
                         // at display time.
                         oDataGridRow.Cells["estado"].Value =
-                            Convert.ToInt32(oNegocioS50.GetDataFromResults(i, DiagnosticsBizRuleS50.ResultsColumn.ResultColor));
+                            Convert.ToInt32(oNegocioS50.GetDataFromResults(i, DiagnosticsBizRuleS50.ResultsColumn.resultColor));
                         // Placeholder text only. CellFormatting always replaces it with the
                         // detailed-info icon.
                         oDataGridRow.Cells["resultado"].Value = "Análisis";
 
 
                         //mostrar si esta validado
-                        TestResultColor oTestColor = (TestResultColor)oNegocioS50.GetDataFromResults(i, DiagnosticsBizRuleS50.ResultsColumn.ResultColor);
+                        TestResultColor oTestColor = (TestResultColor)oNegocioS50.GetDataFromResults(i, DiagnosticsBizRuleS50.ResultsColumn.resultColor);
 
                         // A row is marked "Sí" only when the overall result has validation errors
                         // and this check is non-compliant, has warnings or ended in error. Any
                         // other row leaves the cell empty.
-                        if (oTestResult == TestResult.CompletedWithErrors)
+                        if (oTestResult == TestResult.Validated)
                         {
-                            if ((oTestColor == TestResultColor.CompletedNonCompliant)
-                                || (oTestColor == TestResultColor.CompletedWithWarnings)
-                                || (oTestColor == TestResultColor.Error)
+                            if ((oTestColor == TestResultColor.Orange)
+                                || (oTestColor == TestResultColor.Yellow)
+                                || (oTestColor == TestResultColor.Red)
                                 )
                                 oDataGridRow.Cells["validado"].Value = "Sí";
                         }
@@ -130,8 +131,8 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
                 for (int i = 0; i < oNegocioS200.GetResultsCount(); i++)
                 {
 
-                    if (Convert.ToInt32(oNegocioS200.GetDataFromResults(i, DiagnosticsBizRuleS200.ResultsColumn.IdResult)) !=
-                        Convert.ToInt32(TestResult.Cancelled))
+                    if (Convert.ToInt32(oNegocioS200.GetDataFromResults(i, DiagnosticsBizRuleS200.ResultsColumn.testResult)) !=
+                        Convert.ToInt32(TestResult.Ignore))
                     {
 
                         int row = dgResult.Rows.Add();
@@ -139,19 +140,19 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
                         oDataGridRow = dgResult.Rows[row];
 
 
-                        oDataGridRow.Cells["analisis"].Value = oNegocioS200.GetDataFromResults(i, DiagnosticsBizRuleS200.ResultsColumn.TestName).ToString();
+                        oDataGridRow.Cells["analisis"].Value = oNegocioS200.GetDataFromResults(i, DiagnosticsBizRuleS200.ResultsColumn.testName).ToString();
                         oDataGridRow.Cells["estado"].Value =
-                            Convert.ToInt32(oNegocioS200.GetDataFromResults(i, DiagnosticsBizRuleS200.ResultsColumn.ResultColor));
+                            Convert.ToInt32(oNegocioS200.GetDataFromResults(i, DiagnosticsBizRuleS200.ResultsColumn.resultColor));
                         oDataGridRow.Cells["resultado"].Value = "Análisis";
 
                         //mostrar si esta validado
-                        TestResultColor oTestColor = (TestResultColor)oNegocioS200.GetDataFromResults(i, DiagnosticsBizRuleS200.ResultsColumn.ResultColor);
+                        TestResultColor oTestColor = (TestResultColor)oNegocioS200.GetDataFromResults(i, DiagnosticsBizRuleS200.ResultsColumn.resultColor);
 
-                        if (oTestResult == TestResult.CompletedWithErrors)
+                        if (oTestResult == TestResult.Validated)
                         {
-                            if ((oTestColor == TestResultColor.CompletedNonCompliant)
-                                || (oTestColor == TestResultColor.CompletedWithWarnings)
-                                || (oTestColor == TestResultColor.Error)
+                            if ((oTestColor == TestResultColor.Orange)
+                                || (oTestColor == TestResultColor.Yellow)
+                                || (oTestColor == TestResultColor.Red)
                                 )
                                 oDataGridRow.Cells["validado"].Value = "Sí";
                         }
@@ -183,25 +184,25 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
                 // image order set in the designer.
                 switch (Convert.ToInt32(dgResult.Rows[e.RowIndex].Cells[e.ColumnIndex].Value))
                 {
-                    case (int)(TestResultColor.Completed):
+                    case (int)(TestResultColor.Green):
                         e.Value = imgList.Images[0];
                         break;
 
-                    case (int)(TestResultColor.CompletedWithWarnings):
+                    case (int)(TestResultColor.Yellow):
                         e.Value = imgList.Images[1];
                         break;
 
-                    case (int)(TestResultColor.CompletedNonCompliant):
+                    case (int)(TestResultColor.Orange):
                         e.Value = imgList.Images[2];
                         break;
 
-                    case (int)(TestResultColor.Error):
+                    case (int)(TestResultColor.Red):
                         e.Value = imgList.Images[3];
                         break;
 
 
                         ///para el S200
-                    case (int)(TestResultColor.ManualResponse):
+                    case (int)(TestResultColor.Blue):
                         e.Value = imgList.Images[5];
                         break;
 
@@ -219,10 +220,10 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
                 DataGridViewCell cell = dgResult.Rows[e.RowIndex].Cells[e.ColumnIndex];
                 int j = Convert.ToInt32(dgResult.Rows[e.RowIndex].Cells["id"].Value);
 
-                if (Settings.productoDiagnosticoDestino == Settings.DiagnosticTargetProduct.S50)
-                    cell.ToolTipText = oNegocioS50.GetDataFromResults(j, DiagnosticsBizRuleS50.ResultsColumn.Name).ToString();
+                if (Settings.productoDiagnosticoDestino == Settings.DiagnosticTargetProduct.Sage50)
+                    cell.ToolTipText = oNegocioS50.GetDataFromResults(j, DiagnosticsBizRuleS50.ResultsColumn.testDescription).ToString();
                 else
-                    cell.ToolTipText = oNegocioS200.GetDataFromResults(j, DiagnosticsBizRuleS200.ResultsColumn.Name).ToString();
+                    cell.ToolTipText = oNegocioS200.GetDataFromResults(j, DiagnosticsBizRuleS200.ResultsColumn.testDescription).ToString();
                 
             }
             else if (dgResult.Columns[e.ColumnIndex].Name == "resultado")
@@ -250,15 +251,15 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
             if (dgResult.Columns[e.ColumnIndex].Name == "resultado")
             {
                 
-                if (Settings.productoDiagnosticoDestino == Settings.DiagnosticTargetProduct.S50)
+                if (Settings.productoDiagnosticoDestino == Settings.DiagnosticTargetProduct.Sage50)
                 {                        
                     var oHtml = new DiagnosticsHtmlHelper();
                     // Writes the check's errors to an HTML file, which the dialog then opens. The
                     // file must be saved before Navigate is called.
-                    oHtml.SaveHtmlDiagnosticResult(oNegocioS50.GetDataFromResults(j, DiagnosticsBizRuleS50.ResultsColumn.TestName).ToString(),
-                                    oNegocioS50.GetDataFromResults(j, DiagnosticsBizRuleS50.ResultsColumn.Errors) as IList<IndividualTestResult>);
+                    oHtml.SaveHtmlDiagnosticResult(oNegocioS50.GetDataFromResults(j, DiagnosticsBizRuleS50.ResultsColumn.testName).ToString(),
+                                    oNegocioS50.GetDataFromResults(j, DiagnosticsBizRuleS50.ResultsColumn.resultText) as IList<IndividualTestResult>);
                     // The window title adds the check's test name after the fixed wizard title.
-                    var dialogResultado = new Navegador { Text = "Asistente de diagnóstico Ley Antifraude - " + oNegocioS50.GetDataFromResults(j, DiagnosticsBizRuleS50.ResultsColumn.TestName).ToString() };
+                    var dialogResultado = new Navegador { Text = "Asistente de diagnóstico Ley Antifraude - " + oNegocioS50.GetDataFromResults(j, DiagnosticsBizRuleS50.ResultsColumn.testName).ToString() };
                     dialogResultado.wb.Navigate(oHtml._HtmlFile);
                     dialogResultado.ShowDialog();
 
@@ -266,10 +267,10 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
                 else
                 {
                     var oHtml = new DiagnosticsHtmlHelper();
-                    oHtml.SaveHtmlDiagnosticResult(oNegocioS200.GetDataFromResults(j, DiagnosticsBizRuleS200.ResultsColumn.TestName).ToString(),
-                                    oNegocioS200.GetDataFromResults(j, DiagnosticsBizRuleS200.ResultsColumn.Errors) as IList<IndividualTestResult>);
+                    oHtml.SaveHtmlDiagnosticResult(oNegocioS200.GetDataFromResults(j, DiagnosticsBizRuleS200.ResultsColumn.testName).ToString(),
+                                    oNegocioS200.GetDataFromResults(j, DiagnosticsBizRuleS200.ResultsColumn.resultText) as IList<IndividualTestResult>);
 
-                    var dialogResultado = new Navegador { Text = "Asistente de diagnóstico Ley Antifraude - " + oNegocioS200.GetDataFromResults(j, DiagnosticsBizRuleS200.ResultsColumn.TestName).ToString() };
+                    var dialogResultado = new Navegador { Text = "Asistente de diagnóstico Ley Antifraude - " + oNegocioS200.GetDataFromResults(j, DiagnosticsBizRuleS200.ResultsColumn.testName).ToString() };
                     dialogResultado.wb.Navigate(oHtml._HtmlFile);
                     dialogResultado.ShowDialog();
 
@@ -285,7 +286,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
         {
             var oHtml = new DiagnosticsHtmlHelper();
             
-            if (Settings.productoDiagnosticoDestino == Settings.DiagnosticTargetProduct.S50)
+            if (Settings.productoDiagnosticoDestino == Settings.DiagnosticTargetProduct.Sage50)
             {
                 // The non-breaking spaces put a gap between the title and the diagnostic date
                 // inside the HTML.

@@ -368,6 +368,9 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
         private void DataBinding()
         {
             gridEmpresa.DataSource = bindingSource1;
+            // Mono's grid builds its columns only when it is bound, not when the binding source
+            // changes its list, so the grid is bound to each list the source is given.
+            bindingSource1.DataSourceChanged += (sender, e) => gridEmpresa.DataSource = bindingSource1.DataSource;
         }
 
         /// <summary>
