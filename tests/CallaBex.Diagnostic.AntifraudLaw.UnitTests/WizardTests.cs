@@ -39,9 +39,10 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
                 Assert.False(wizard.Step<Button>("btn_Sage50").Visible);
                 Assert.False(wizard.Step<Button>("btn_SageDespachos").Visible);
 
+                wizard.Raise("linkLabel3_LinkClicked", null, null);
                 wizard.Next();
                 Assert.IsType<PasoBienvenida>(wizard.Form.PasoActual);
-                Assert.Equal("Debe aceptar las condiciones de uso para continuar.", Assert.Single(wizard.Dialogs));
+                Assert.Equal(new[] { "Condiciones de uso", "Debe aceptar las condiciones de uso para continuar." }, wizard.Dialogs);
             }
             using (WizardDriver wizard = new WizardDriver("pathS50=/sage/terminal"))
             {
