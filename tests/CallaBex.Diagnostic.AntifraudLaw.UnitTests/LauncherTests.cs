@@ -19,14 +19,14 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
             File.WriteAllText(wizard, "#!/bin/sh\nprintf '%s\\n' \"$@\" > arguments.txt\n");
             Process.Start("chmod", "+x \"" + wizard + "\" \"" + Path.Combine(installFolder, "CallaBex.Diagnostic.AntifraudLaw.Setup.exe") + "\"").WaitForExit();
 
-            var start = new ProcessStartInfo("mono", "CallaBex.Diagnostic.AntifraudLaw.Setup.exe pathS50=/sage \"terminal=Mi terminal\"") { WorkingDirectory = installFolder, UseShellExecute = false };
+            var start = new ProcessStartInfo("mono", "CallaBex.Diagnostic.AntifraudLaw.Setup.exe pathS50=/s50 \"terminal=Mi terminal\"") { WorkingDirectory = installFolder, UseShellExecute = false };
             Process.Start(start).WaitForExit();
 
             string arguments = Path.Combine(installFolder, "arguments.txt");
             for (int i = 0; i < 300 && !File.Exists(arguments); i++)
                 Thread.Sleep(100);
             Thread.Sleep(200);
-            Assert.Equal(new[] { "noupdate", "noupdate", "pathS50=/sage", "terminal=Mi terminal" }, File.ReadAllLines(arguments));
+            Assert.Equal(new[] { "noupdate", "noupdate", "pathS50=/s50", "terminal=Mi terminal" }, File.ReadAllLines(arguments));
         }
 
         private static string TestFolder => Path.GetDirectoryName(typeof(LauncherTests).Assembly.Location);

@@ -33,13 +33,13 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
             DiagnosticsSavedResultsManager.ResultsHaveBeenValidated = false;
             Assert.True(DiagnosticsSavedResultsManager.SaveDiagnosticsToDisk(new[] { Result("antigua", 0) }, "/otro/terminal", Companies("09")));
             for (int i = 0; i < 9; i++)
-                Assert.True(DiagnosticsSavedResultsManager.SaveDiagnosticsToDisk(new[] { Result("correcta", 0) }, "/sage/terminal", Companies("01")));
-            Assert.True(DiagnosticsSavedResultsManager.SaveDiagnosticsToDisk(new[] { Result("fallida", 160) }, "/SAGE/terminal", Companies("02")));
+                Assert.True(DiagnosticsSavedResultsManager.SaveDiagnosticsToDisk(new[] { Result("correcta", 0) }, "/s50/terminal", Companies("01")));
+            Assert.True(DiagnosticsSavedResultsManager.SaveDiagnosticsToDisk(new[] { Result("fallida", 160) }, "/S50/terminal", Companies("02")));
 
             Assert.Equal(10, Directory.GetFiles(BizRulesFolder, "LastDiagnosticSaved*.json").Length);
             Assert.Null(DiagnosticsSavedResultsManager.PreviousDiagnosticsFilesAvailable("/otro/terminal")?.FirstOrDefault());
 
-            IList<string> runs = DiagnosticsSavedResultsManager.PreviousDiagnosticsFilesAvailable("/sage/terminal");
+            IList<string> runs = DiagnosticsSavedResultsManager.PreviousDiagnosticsFilesAvailable("/s50/terminal");
             Assert.Equal(10, runs.Count);
             Assert.EndsWith(" - Resultado: Instalación no preparada", runs[0]);
             Assert.EndsWith(" - Resultado: Instalación preparada", runs[1]);
@@ -51,7 +51,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
 
             Assert.True(DiagnosticsSavedResultsManager.SaveDiagnosticsToDisk(new[] { Result("otra", 0) }, "/otro/terminal", Companies("09")));
             Assert.Single(DiagnosticsSavedResultsManager.PreviousDiagnosticsFilesAvailable("/otro/terminal"));
-            Assert.Equal(9, DiagnosticsSavedResultsManager.PreviousDiagnosticsFilesAvailable("/sage/terminal").Count);
+            Assert.Equal(9, DiagnosticsSavedResultsManager.PreviousDiagnosticsFilesAvailable("/s50/terminal").Count);
             DeleteSavedRuns();
         }
 

@@ -24,10 +24,10 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
         public void SetupFileGivesTheTerminalAndServerPaths()
         {
             string setupFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            File.WriteAllText(setupFile, "<SettingsSetup><PathSage50Terminal>/sage/terminal</PathSage50Terminal><PathSage50Server>/sage/servidor</PathSage50Server></SettingsSetup>");
+            File.WriteAllText(setupFile, "<SettingsSetup><PathSage50Terminal>/s50/terminal</PathSage50Terminal><PathSage50Server>/s50/servidor</PathSage50Server></SettingsSetup>");
             SettingsSetup setup = Settings.LoadInstance(setupFile);
-            Assert.Equal("/sage/terminal", setup.PathSage50Terminal);
-            Assert.Equal("/sage/servidor", setup.PathSage50Server);
+            Assert.Equal("/s50/terminal", setup.PathSage50Terminal);
+            Assert.Equal("/s50/servidor", setup.PathSage50Server);
         }
 
         [Fact]

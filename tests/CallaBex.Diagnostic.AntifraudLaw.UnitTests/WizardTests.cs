@@ -25,8 +25,8 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
         public void ArgumentsAfterNoupdateBecomeParameters()
         {
             Settings.parametrosDiagnosticador.Clear();
-            Program.CargarParametros(new[] { "noupdate", "noupdate", "pathS50=/sage/Mi terminal", "VersionApp=APPS200", "suelto" });
-            Assert.Equal(new[] { "pathS50=/sage/Mi terminal", "VersionApp=APPS200" }, Settings.parametrosDiagnosticador.Select(p => p.Key + "=" + p.Value));
+            Program.CargarParametros(new[] { "noupdate", "noupdate", "pathS50=/s50/Mi terminal", "VersionApp=APPS200", "suelto" });
+            Assert.Equal(new[] { "pathS50=/s50/Mi terminal", "VersionApp=APPS200" }, Settings.parametrosDiagnosticador.Select(p => p.Key + "=" + p.Value));
             Settings.parametrosDiagnosticador.Clear();
         }
 
@@ -44,7 +44,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
                 Assert.IsType<PasoBienvenida>(wizard.Form.PasoActual);
                 Assert.Equal(new[] { "Condiciones de uso", "Debe aceptar las condiciones de uso para continuar." }, wizard.Dialogs);
             }
-            using (WizardDriver wizard = new WizardDriver("pathS50=/sage/terminal"))
+            using (WizardDriver wizard = new WizardDriver("pathS50=/s50/terminal"))
             {
                 Assert.Equal(Settings.DiagnosticTargetProduct.Sage50, Settings.productoDiagnosticoDestino);
                 Assert.False(wizard.Step<Button>("btn_Sage200").Visible);
