@@ -80,6 +80,13 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
             Assert.StartsWith("Existen empresas duplicadas.", duplicated.DiagnosticResultText[0]._body);
             Assert.Equal(TestResult.Warning, Named(results, "Creación de documentos usando Add-on Importador de documentos").DiagnosticTestResult);
 
+            // More than ten entries without validation made after the installation of 50.7790
+            // (dated in the literal that the check writes in the Spanish culture) are reported.
+            DiagnosticResult imported = Named(results, "Asientos importados directamente a base de datos");
+            Assert.Equal(TestResult.Error, imported.DiagnosticTestResult);
+            Assert.Contains("0001 - Grupo Uno - 01 - Alfa SL", imported.DiagnosticResultText[0]._body);
+            Assert.DoesNotContain(" - 02 - ", imported.DiagnosticResultText[0]._body);
+
             // A check whose query fails gives an Error result with the server's message, and the
             // run goes on to the checks after it.
             DiagnosticResult failed = Named(results, "Diseños para impresión de facturas de venta personalizados");
