@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -49,6 +51,13 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
                 Assert.Equal(Settings.DiagnosticTargetProduct.Sage50, Settings.productoDiagnosticoDestino);
                 Assert.False(wizard.Step<Button>("btn_Sage200").Visible);
             }
+            // With both parameters the version decides, and its button stays on show.
+            using (WizardDriver wizard = new WizardDriver("pathS50=/s50/terminal", "VersionApp=APPS200"))
+            {
+                Assert.Equal(Settings.DiagnosticTargetProduct.Sage200, Settings.productoDiagnosticoDestino);
+                Assert.True(wizard.Step<Button>("btn_Sage200").Visible);
+                Assert.False(wizard.Step<Button>("btn_Sage50").Visible);
+            }
         }
 
         [Fact]
@@ -65,6 +74,23 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
                 Assert.False(DiagnosticsBizRuleS200.Instance.IsConnect);
                 Assert.Empty(wizard.Step<DataGridView>("gridEmpresa").Rows);
             }
+
+            // A saved run of this installation can't be opened either: asking for it falls back
+            // to a new diagnostic, with the server and database open to be typed.
+            SavedResultsTests.DeleteSavedRuns();
+            DiagnosticsSavedResultsManager.SaveDiagnosticsToDisk(new[] { SavedResultsTests.Result("Cálculo de proyectos", 0) }, DiagnosticsBizRuleS200.Instance.PathServer,
+                new[] { new DiagnosticBase.SourceCompanyDataForTesting { grupoEmpresaS50 = _sql.Server, codigoEmpresa = "1", sqlDatabase = "S200DB" } });
+            using (WizardDriver wizard = new WizardDriver("VersionApp=APPS200"))
+            {
+                ((PasoBienvenida)wizard.Form.PasoActual).chCondiciones.Checked = true;
+                wizard.Next();
+                wizard.Raise("radioButtons_Click", wizard.Step<RadioButton>("radioButton2"), EventArgs.Empty);
+
+                Assert.True(wizard.Step<RadioButton>("radioButton1").Checked);
+                Assert.False(DiagnosticsBizRuleS200.Instance.IsOldDiagnostic);
+                Assert.True(wizard.Step<TextBox>("txtServidor").Enabled);
+            }
+            SavedResultsTests.DeleteSavedRuns();
         }
 
         [Fact]
@@ -85,6 +111,34 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
 
                 Assert.StartsWith("No puede seleccionar la empresa porque está Validada.", Assert.Single(wizard.Dialogs));
                 Assert.Equal(new[] { "2024AA-01", "2024AA-02" }, DiagnosticsBizRuleS50.Instance.GetSelectedCompanies().Select(company => company.id));
+
+                // "Select all" is refused on the mixed grid, and its box shows the rows again.
+                CheckBox selectAll = wizard.Step<CheckBox>("chSelectAll");
+                selectAll.Checked = true;
+                Assert.StartsWith("No se pueden seleccionar todas las empresas.", wizard.Dialogs.Last());
+                Assert.False(selectAll.Checked);
+                Assert.Equal(2, DiagnosticsBizRuleS50.Instance.GetSelectedCompanies().Count);
+            }
+        }
+
+        [Fact]
+        public void TerminalThatIsNoS50TerminalIsRefusedEachTimeTheComboIsLeft()
+        {
+            using (WizardDriver wizard = new WizardDriver())
+            {
+                ((PasoBienvenida)wizard.Form.PasoActual).chCondiciones.Checked = true;
+                wizard.Next();
+                ComboBox terminal = wizard.Step<ComboBox>("cboTerminal");
+                terminal.Text = Path.Combine(Path.GetTempPath(), "no-es-un-terminal");
+                wizard.Dialogs.Clear();
+                foreach (int leave in new[] { 1, 2 })
+                {
+                    CancelEventArgs e = new CancelEventArgs();
+                    wizard.Raise("cboTerminal_Validating", terminal, e);
+                    Assert.True(e.Cancel);
+                }
+                Assert.Equal(new[] { "La ruta introducida no corresponde a un terminal de Sage 50.", "La ruta introducida no corresponde a un terminal de Sage 50." }, wizard.Dialogs);
+                Assert.Equal("", DiagnosticsBizRuleS50.Instance.PathSage50Terminal);
             }
         }
 

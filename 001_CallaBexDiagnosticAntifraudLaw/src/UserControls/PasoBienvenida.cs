@@ -18,6 +18,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
             // This blocks until the terms dialog is closed.
             eula eula = new eula();
             eula.ShowDialog();
+            eula.Dispose();
         }
 
         private void PasoBienvenida_Load(object sender, EventArgs e)
@@ -32,20 +33,22 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
                 Settings.productoDiagnosticoDestino = Settings.DiagnosticTargetProduct.Sage50;
             }
             // Runs after the pathS50 check, so when both parameters are present this branch
-            // decides which button stays visible and which product is set. Any VersionApp value
-            // other than "APPS200" selects DESPACHOS.
+            // decides which button stays visible, showing it again, and which product is set. Any
+            // VersionApp value other than "APPS200" selects DESPACHOS.
             if(Settings.parametrosDiagnosticador.ContainsKey("VersionApp"))
             {
                 if (Settings.parametrosDiagnosticador["VersionApp"] == "APPS200")
                 {
                     this.btn_Sage50.Visible = false;
                     this.btn_SageDespachos.Visible = false;
+                    this.btn_Sage200.Visible = true;
                     Settings.productoDiagnosticoDestino = Settings.DiagnosticTargetProduct.Sage200;
                 }
                 else
                 {
                     this.btn_Sage50.Visible = false;
                     this.btn_Sage200.Visible = false;
+                    this.btn_SageDespachos.Visible = true;
                     this.btn_SageDespachos.Location = new Point(btn_Sage200.Location.X, btn_Sage200.Location.Y);
                     Settings.productoDiagnosticoDestino = Settings.DiagnosticTargetProduct.SageDespachos;
                 }

@@ -262,6 +262,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
                     var dialogResultado = new Navegador { Text = "Asistente de diagnóstico Ley Antifraude - " + oNegocioS50.GetDataFromResults(j, DiagnosticsBizRuleS50.ResultsColumn.testName).ToString() };
                     dialogResultado.wb.Navigate(oHtml._HtmlFile);
                     dialogResultado.ShowDialog();
+                    dialogResultado.Dispose();
 
                 }
                 else
@@ -273,6 +274,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
                     var dialogResultado = new Navegador { Text = "Asistente de diagnóstico Ley Antifraude - " + oNegocioS200.GetDataFromResults(j, DiagnosticsBizRuleS200.ResultsColumn.testName).ToString() };
                     dialogResultado.wb.Navigate(oHtml._HtmlFile);
                     dialogResultado.ShowDialog();
+                    dialogResultado.Dispose();
 
                 }
 
@@ -318,6 +320,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
             dialogResultado.ClientSize = new Size(dialogResultado.ClientSize.Width, Convert.ToInt32(dialogResultado.ClientSize.Height * 1.5)) ;
 
             dialogResultado.ShowDialog();
+            dialogResultado.Dispose();
         }
 
         private void dgResult_CellMouseEnter(object sender, DataGridViewCellEventArgs e)

@@ -197,7 +197,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
         {
             // Before ticking every row, check that all rows share one "validada" value. Validated
             // and non-validated companies may not be in one diagnostic, so a mixed grid refuses
-            // "select all". The box itself stays in its new state.
+            // "select all" and the box goes back to the state of the rows.
             if (gridEmpresa.Columns.Contains("validada"))
             {
                 string sValidada = "";
@@ -219,6 +219,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
                 if (bInvalidRows)
                 {
                     MessageBox.Show(this, "No se pueden seleccionar todas las empresas. No se puede diagnosticar empresas Validadas y No validadas en un mismo diagnóstico.", "Atención", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    CheckAllCompaniesSelectedCheckbox();
                     return;
                 }
             }
@@ -440,13 +441,17 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
                 {
                     lblEmpresas.Text = "Empresas diagnosticadas";
                     // A saved diagnostic is loaded only while there is no pending error. Once it
-                    // is open, server and database are locked to the saved values.
+                    // is open, server and database are locked to the saved values; a load that
+                    // fell back to new mode leaves them as new mode set them.
                     if (string.IsNullOrWhiteSpace(oNegocioS200.MsgError))
                     {
                         CargarEmpresasDiagnosticoPrevio();
-                        oNegocioS200.IsOldDiagnostic = true;
-                        cmbBdSql.Enabled = false;
-                        txtServidor.Enabled = false;
+                        if (radioButton2.Checked)
+                        {
+                            oNegocioS200.IsOldDiagnostic = true;
+                            cmbBdSql.Enabled = false;
+                            txtServidor.Enabled = false;
+                        }
                     }
                 }
                 else
@@ -669,9 +674,11 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
             }
             else
             {
-                // An invalid path is cleared. Note the Tag still keeps it, so leaving again with
-                // the same text is reported as success.
+                // An invalid path is cleared, and so is the Tag, so leaving again with the same
+                // text is checked and refused again.
                 oNegocioS50.PathSage50Terminal = "";
+                cboTerminal.Tag = null;
+                MessageBox.Show(this, "La ruta introducida no corresponde a un terminal de Sage 50.", "Atención", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 return false;
             }
 
