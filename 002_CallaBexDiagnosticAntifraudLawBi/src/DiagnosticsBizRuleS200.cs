@@ -211,6 +211,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
             {
                 XmlDocument doc = new XmlDocument();
                 doc.Load(pathFile);
+                configOk = true;
                 XmlNode xNode = doc.DocumentElement;
                 foreach (XmlNode childNode in xNode.ChildNodes)
                 {

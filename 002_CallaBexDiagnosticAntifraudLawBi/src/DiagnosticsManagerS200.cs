@@ -246,7 +246,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
             // 5.6) Test Contrato de Clientes
             if (!String.IsNullOrWhiteSpace(codigoEmpGES))
             {
-                this._diagnostics.Add(new TestSalesContract("5.6", @"sysid = 'FPE_MdtContratosClientes' or sysid = 'FPE_MdtContratosClientesLineas' or sysid = 'EXP_MntTareas'", codigoEmpGES));
+                this._diagnostics.Add(new TestSalesContract("5.6", @"sysid = 'FPE_MdtContratosClientes' or sysid = 'FPE_MdtContratosClientesLineas'", codigoEmpGES));
             }
             if (!String.IsNullOrWhiteSpace(codigoEmpGFP))
             {
@@ -436,15 +436,6 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
                     {
                         diagnosticResults.Add(result);
                     }
-                    // This is only reached when the check did not throw. A failed check does not
-                    // move the counter, so the percentage reported later stays behind. For
-                    // example, with 40 checks and one failure, the last value reported is 38/40,
-                    // which is 95.
-                    totalExecutedTests += 1;
-                    // The value is sent before the next check starts, so the last check's own
-                    // share never shows up until the final 96.
-                    progressPercentage = ((Convert.ToDecimal(totalExecutedTests) / Convert.ToDecimal(this._diagnostics.Count)) *
-                        Convert.ToDecimal(100));
                 }
                 catch (Exception ex)
                 {
@@ -480,6 +471,11 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
 
                     diagnosticResults.Add(newResult);
                 }
+                // A check that throws counts as done too. The value is sent before the next check
+                // starts, so the last check's own share never shows up until the final 96.
+                totalExecutedTests += 1;
+                progressPercentage = ((Convert.ToDecimal(totalExecutedTests) / Convert.ToDecimal(this._diagnostics.Count)) *
+                    Convert.ToDecimal(100));
             }
             //Check result
             if (this._reportProgressCallBack != null)

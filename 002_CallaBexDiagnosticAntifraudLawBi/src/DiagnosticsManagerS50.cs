@@ -235,11 +235,6 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
                     {
                         diagnosticResults.Add(result);
                     }
-                    // A check that throws does not count here, so the progress percentage stays
-                    // behind for each failure.
-                    totalExecutedTests += 1;
-                    progressPercentage = ((Convert.ToDecimal(totalExecutedTests) / Convert.ToDecimal(this._diagnostics.Count)) *
-                        Convert.ToDecimal(100));
                 }
                 catch (Exception ex)
                 {
@@ -271,6 +266,10 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
 
                     diagnosticResults.Add(newResult);
                 }
+                // A check that throws counts as done too, so the progress keeps up with failures.
+                totalExecutedTests += 1;
+                progressPercentage = ((Convert.ToDecimal(totalExecutedTests) / Convert.ToDecimal(this._diagnostics.Count)) *
+                    Convert.ToDecimal(100));
             }
             //Check result
             if (this._reportProgressCallBack != null)

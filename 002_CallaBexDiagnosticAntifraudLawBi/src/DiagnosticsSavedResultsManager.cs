@@ -65,8 +65,8 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
         }
 
         /// <summary>
-        /// Returns false on any exception, including a failure during the pruning pass after the
-        /// new file has already been written.
+        /// Returns false on any exception, including a failure to delete during the pruning pass
+        /// after the new file has already been written.
         /// </summary>
         public static bool SaveDiagnosticsToDisk(IList<DiagnosticResult> toDiagnostics, string chosenSourceAppInstance, IList<DiagnosticBase.SourceCompanyDataForTesting> empresasSeleccionadas)
         {
@@ -97,11 +97,15 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
                     SortedList<DateTime, string> resultOrder = new SortedList<DateTime, string>();
                     foreach (string resultado in results)
                     {
-                        serializedStr = File.ReadAllText(resultado);
-                        DiagnosticsSavedResultsManager.DiagnosticsSavedObject toRestoreResult = Serialize.DeserializeFromJSon<DiagnosticsSavedResultsManager.DiagnosticsSavedObject>(serializedStr);
-                        // SortedList.Add throws on a duplicate date, which makes the whole save
-                        // report false even though the new file exists.
-                        resultOrder.Add(toRestoreResult.DiagnosticsDate, resultado);
+                        // A file that can't be read, or whose date is already listed (SortedList.Add
+                        // throws on a duplicate), is left out of the pruning.
+                        try
+                        {
+                            serializedStr = File.ReadAllText(resultado);
+                            DiagnosticsSavedResultsManager.DiagnosticsSavedObject toRestoreResult = Serialize.DeserializeFromJSon<DiagnosticsSavedResultsManager.DiagnosticsSavedObject>(serializedStr);
+                            resultOrder.Add(toRestoreResult.DiagnosticsDate, resultado);
+                        }
+                        catch (Exception) { }
                     }
                     // The list is sorted by date ascending, so First() is always the oldest saved
                     // run.
@@ -150,21 +154,23 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
                 string[] resultsFiles = Directory.GetFiles(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), DiagnosticsBaseFileNameForSave + "*.json");
                 foreach (string resultado in resultsFiles)
                 {
-                    string serializedStr = File.ReadAllText(resultado);
-                    DiagnosticsSavedObject toRestoreResult = Serialize.DeserializeFromJSon<DiagnosticsSavedObject>(serializedStr);
-                    if (ChosenPreviousResult == GetResultDescriptionString(toRestoreResult))
+                    // A file that can't be read is passed over.
+                    try
                     {
-                        results = toRestoreResult.ResultadoDiagnostico;
-                        previousChosenCompanies = toRestoreResult.EmpresasSeleccionadas;
-                        DateFromCurrentDiagnostics = toRestoreResult.DiagnosticsDate;
-                        // Loading a validated run sets ResultsHaveBeenValidated, but loading a
-                        // non-validated run never clears it back to false.
-                        if (toRestoreResult.GlobalResult == TestResult.Validated)
+                        string serializedStr = File.ReadAllText(resultado);
+                        DiagnosticsSavedObject toRestoreResult = Serialize.DeserializeFromJSon<DiagnosticsSavedObject>(serializedStr);
+                        if (ChosenPreviousResult == GetResultDescriptionString(toRestoreResult))
                         {
-                            ResultsHaveBeenValidated = true;
+                            results = toRestoreResult.ResultadoDiagnostico;
+                            previousChosenCompanies = toRestoreResult.EmpresasSeleccionadas;
+                            DateFromCurrentDiagnostics = toRestoreResult.DiagnosticsDate;
+                            // The loaded run decides ResultsHaveBeenValidated, whatever an earlier
+                            // load set.
+                            ResultsHaveBeenValidated = toRestoreResult.GlobalResult == TestResult.Validated;
+                            return true;
                         }
-                        return true;
                     }
+                    catch (Exception) { }
                 }
                 return false;
             }
@@ -182,13 +188,18 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
                 SortedList<DateTime, string> resultOrder = new SortedList<DateTime, string>(new DescComparer<DateTime>());
                 foreach (string resultado in resultsFiles)
                 {
-                    string serializedStr = File.ReadAllText(resultado);
-                    DiagnosticsSavedObject toRestoreResult = Serialize.DeserializeFromJSon<DiagnosticsSavedObject>(serializedStr);
-                    // Solo metemos los que son para la misma instalación
-                    if (toRestoreResult.ChosenApplicationInstance.ToUpper() == ChosenApplicationInstanceForFiltering.ToUpper())
+                    // A file that can't be read or names no installation is left out of the list.
+                    try
                     {
-                        resultOrder.Add(toRestoreResult.DiagnosticsDate, GetResultDescriptionString(toRestoreResult));
+                        string serializedStr = File.ReadAllText(resultado);
+                        DiagnosticsSavedObject toRestoreResult = Serialize.DeserializeFromJSon<DiagnosticsSavedObject>(serializedStr);
+                        // Solo metemos los que son para la misma instalación
+                        if (toRestoreResult.ChosenApplicationInstance.ToUpper() == ChosenApplicationInstanceForFiltering.ToUpper())
+                        {
+                            resultOrder.Add(toRestoreResult.DiagnosticsDate, GetResultDescriptionString(toRestoreResult));
+                        }
                     }
+                    catch (Exception) { }
 
                 }
                 return resultOrder.Values;
@@ -254,12 +265,13 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
             }
         }
         /// <summary>
-        /// Depends on the current culture's short date and time formats, so descriptions built
-        /// under another culture will not match.
+        /// Depends on the current culture's short date and long time formats, so descriptions
+        /// built under another culture will not match. The seconds tell apart two runs saved
+        /// within one minute.
         /// </summary>
         public static string GetResultDescriptionString(DiagnosticsSavedObject previousResult)
         {
-            return previousResult.DiagnosticsDate.ToShortDateString() + " " + previousResult.DiagnosticsDate.ToShortTimeString() + " - Resultado: " + GetGlobalResultAsString(previousResult.GlobalResult);
+            return previousResult.DiagnosticsDate.ToShortDateString() + " " + previousResult.DiagnosticsDate.ToLongTimeString() + " - Resultado: " + GetGlobalResultAsString(previousResult.GlobalResult);
         }
     }
 }

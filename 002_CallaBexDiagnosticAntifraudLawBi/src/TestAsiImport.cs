@@ -14,8 +14,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
     {
         /// <summary>
         /// Keyed by group code plus company code, so the same company in the same group is listed
-        /// once per instance; this instance field is never cleared, so running the test twice on
-        /// one instance throws on the duplicate key.
+        /// once; each run clears it first.
         /// </summary>
         private Dictionary<string,string> dictAsi = new Dictionary<string,string>();
         private const int numRegistos = 10;
@@ -53,6 +52,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
             toReturn.DiagnosticName = GetName();
             toReturn.DiagnosticDescription = GetDescription();
             toReturn.DiagnosticID = GetID();
+            dictAsi.Clear();
             ConsultasEmpresaS50 consultasEmp = new ConsultasEmpresaS50();
             ConsultasGestion consultasGestion = new ConsultasGestion();
             ConsultasAsientosS50 consultasASI = new ConsultasAsientosS50();

@@ -96,7 +96,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
                         {
                             result.DiagnosticResultText = new List<IndividualTestResult>() { new IndividualTestResult() { _header = "" } };
 
-                            result.DiagnosticHelpURI = BaseHelpUrl + "TestPersolizedInvoices.html";
+                            result.DiagnosticHelpURI = BaseHelpUrl + "TestPersolizedMassiveInvoices.html";
 
                             // This overwrites the placeholder set just above.
                             result.DiagnosticResultText = new List<IndividualTestResult>() { new IndividualTestResult() { _header = "", _body = "No aplica. Análisis no compatible con la versión." } };

@@ -96,15 +96,15 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
                             if (!IniAndExeTools.LibreriaReferencias50(row["libreria"].ToString().Trim(), sVerLibreria50))
                             {
                                 test = false;
-                                // A group already listed from an earlier run of this object stops
-                                // the row loop here, which also keeps Add below from throwing on a
-                                // duplicate key.
-                                if (dNoAdaptados.ContainsKey(sourceCompanyData.grupoEmpresaS50))
-                                    break;
-
                                 // The prefix is stripped so the name lookup in EUROWINSYS uses the
                                 // bare group code, e.g. "COMU0001" gives "0001".
                                 string sGrupo = sourceCompanyData.grupoEmpresaS50.StartsWith("COMU") ? sourceCompanyData.grupoEmpresaS50.Substring(4) : sourceCompanyData.grupoEmpresaS50;
+                                // A group already listed, with or without its prefix or from an
+                                // earlier run of this object, stops the row loop here, which also
+                                // keeps Add below from throwing on a duplicate key.
+                                if (dNoAdaptados.ContainsKey(sGrupo))
+                                    break;
+
                                 dNoAdaptados.Add(sGrupo, datConsultas.GetNombreGrupoS50(sGrupo, conDataS50).Trim());
                                 // One unmatched module is enough to list the group, so the
                                 // remaining modules are skipped.

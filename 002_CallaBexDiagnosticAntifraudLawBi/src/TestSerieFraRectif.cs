@@ -121,11 +121,11 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
                     // En los grupos resúmenes siempre usar la serie de comunes
                     string grupoActual = (companyData.grupoEmpresaS50.StartsWith("COMU")) ? companyData.grupoEmpresaS50.Substring(4) : companyData.grupoEmpresaS50;
 
-                    // The duplicate guard checks the raw group code while Add uses the stripped
-                    // one, so Add can throw ArgumentException if both forms of a group reach here.
+                    // The duplicate guard checks the stripped group code that Add uses, so both
+                    // forms of a group are listed once.
                     if (!obConsultasCodComS50.GetLetrasFraRectifi(sqlConnectionDataLocal, "") 
                         && !obConsultasEmpresaS50.GetSerieFraModRecti(connectionDataGrupo)
-                        && (!dictGrupos.ContainsKey(companyData.grupoEmpresaS50)))
+                        && (!dictGrupos.ContainsKey(grupoActual)))
                     {
                         // The group name comes from EUROWINSYS and is trimmed before it is shown.
                         dictGrupos.Add(grupoActual, obConsultasEmpresaS50.GetNombreGrupoS50(grupoActual, connectionDataEurowinsys).Trim());

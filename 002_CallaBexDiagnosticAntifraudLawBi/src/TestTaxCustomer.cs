@@ -121,9 +121,9 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
                         s_clientesDeudoresS50 += "'" + (elem ?? string.Empty).Replace("'", "''") + "', ";
                     }
 
-                    // Drops the trailing ", ". Throws if the list is empty, because the string is
-                    // then shorter than two characters.
-                    s_clientesDeudoresS50 = s_clientesDeudoresS50.Substring(0, s_clientesDeudoresS50.Length - 2);
+                    // Drops the trailing ", ". With no codes the list holds only the empty code, so
+                    // the IN list stays valid.
+                    s_clientesDeudoresS50 = s_clientesDeudoresS50.Length > 0 ? s_clientesDeudoresS50.Substring(0, s_clientesDeudoresS50.Length - 2) : "''";
 
                     // SQL list text, e.g. " ('C1', 'D1')".
                     string s_cliExceptS50 = " (" + s_clientesDeudoresS50 + ")";
@@ -157,9 +157,10 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
                         if (obConsultasClientesS50.GetCliSinNif(connectionDataGrupo, s_cliExceptS50, s_empYCli))
                         {
                             string grupoActual = (companyData.grupoEmpresaS50.StartsWith("COMU")) ? companyData.grupoEmpresaS50.Substring(4) : companyData.grupoEmpresaS50;
-                            // Unlike the other group tests there is no ContainsKey guard, so a
-                            // second run on the same instance that flags the same group throws.
-                            dictGrupos.Add(grupoActual, obConsultasEmpresaS50.GetNombreGrupoS50(grupoActual, connectionDataEurowinsys).Trim());
+                            // The guard on the stripped code lists a group seen with and without
+                            // its COMU prefix once.
+                            if (!dictGrupos.ContainsKey(grupoActual))
+                                dictGrupos.Add(grupoActual, obConsultasEmpresaS50.GetNombreGrupoS50(grupoActual, connectionDataEurowinsys).Trim());
                         }
                     }
 

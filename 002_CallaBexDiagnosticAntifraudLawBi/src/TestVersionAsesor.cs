@@ -117,11 +117,11 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
                             // The result is driven by this flag, not by the dictionary count.
                             todasCorrectas = false;
 
-                            // The guard checks the raw group code while the key is the stripped
-                            // one, so a COMU group may still be added twice and throw.
-                            if (!dictGrupos.ContainsKey(companyData.grupoEmpresaS50))
+                            // The guard checks the stripped group code, the key, so a group seen
+                            // with and without its COMU prefix is added once.
+                            string grupoActual = (companyData.grupoEmpresaS50.StartsWith("COMU")) ? companyData.grupoEmpresaS50.Substring(4) : companyData.grupoEmpresaS50;
+                            if (!dictGrupos.ContainsKey(grupoActual))
                             {
-                                string grupoActual = (companyData.grupoEmpresaS50.StartsWith("COMU")) ? companyData.grupoEmpresaS50.Substring(4) : companyData.grupoEmpresaS50;
                                 dictGrupos.Add(grupoActual, obConsultasEmpresaS50.GetNombreGrupoS50(grupoActual, connectionDataEurowinsys).Trim());
                             }
                         }

@@ -115,9 +115,9 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
                         {
                             todasCorrectas = true;
 
-                            if (!dictGrupos.ContainsKey(companyData.grupoEmpresaS50))
+                            string grupoActual = (companyData.grupoEmpresaS50.StartsWith("COMU")) ? companyData.grupoEmpresaS50.Substring(4) : companyData.grupoEmpresaS50;
+                            if (!dictGrupos.ContainsKey(grupoActual))
                             {
-                                string grupoActual = (companyData.grupoEmpresaS50.StartsWith("COMU")) ? companyData.grupoEmpresaS50.Substring(4) : companyData.grupoEmpresaS50;
                                 dictGrupos.Add(grupoActual, obConsultasEmpresaS50.GetNombreGrupoS50(grupoActual, connectionDataEurowinsys).Trim());
                             }
                         }

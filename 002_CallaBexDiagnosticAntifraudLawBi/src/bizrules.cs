@@ -543,6 +543,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
                     // one group. Counts are never added up across groups.
                     dBasesError.Clear();
                     errores.Clear();
+                    ejerciciosUltimos.Clear();
 
                     dBasesEmpresa.Add(companyData.grupoEmpresaS50);
 

@@ -20,11 +20,16 @@ namespace CallaBex.Diagnostic.AntifraudLaw.DataAccess
                 string sqlQueryToFill = @"SELECT EMPRESA, NUMERO, VALIDCHECK
                                     FROM ASIENTOS
                                     WHERE EMPRESA IN " + lcWhere + @" AND VALIDCHECK = '' 
-                                    AND CREATED >= '" + fechaInstalacion7790.ToString() + @"'
+                                    AND CREATED >= @fechaInstalacion
                                     GROUP BY EMPRESA, NUMERO, VALIDCHECK";
 
                 using (IDbCommand oDbCommand = CommandFactory.GetDbCommand(sqlQueryToFill, oDbConnection))
                 {
+                    IDbDataParameter fechaParameter = oDbCommand.CreateParameter();
+                    fechaParameter.ParameterName = "@fechaInstalacion";
+                    fechaParameter.Value = fechaInstalacion7790;
+                    oDbCommand.Parameters.Add(fechaParameter);
+
                     CommandFactory.GetDbDataAdapter(oDbCommand).Fill(ds);
                 }
 

@@ -233,8 +233,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.DataAccess
         }
 
         /// <summary>
-        /// Returns true only when exactly one matching WL_CONCEPTOSFACTURABLES row exists.
-        /// Duplicates of that row return false.
+        /// Returns true when at least one matching WL_CONCEPTOSFACTURABLES row exists.
         /// </summary>
         public bool GetVariablesServFacturablesS50(SqlConnectionData connectionDataComunes)
         {
@@ -251,7 +250,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.DataAccess
                     CommandFactory.GetDbDataAdapter(selectCommand).Fill(dataSet);
                     var result = selectCommand.ExecuteScalar();
 
-                    if (result != null && result != DBNull.Value && Convert.ToInt32(result) == 1)
+                    if (result != null && result != DBNull.Value && Convert.ToInt32(result) >= 1)
                     {
                         return true;
                     }

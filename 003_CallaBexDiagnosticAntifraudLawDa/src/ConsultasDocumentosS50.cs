@@ -102,9 +102,9 @@ namespace CallaBex.Diagnostic.AntifraudLaw.DataAccess
             if (dataSet != null && dataSet.Tables[0].Rows.Count > 0)
             {
                 // Siempre pueden haber varias facturas con el mismo número y distinto registro, por este motivo hacemos este recorrido para recoger solo la primera que se añadió
-                dataSet.Tables[0].AsEnumerable().GroupBy(row => new { FechaFactura = row.Field<DateTime?>("FECHA_FAC"), NumFactura = row.Field<string>("FACTURA") }).Select(group => group.First()).CopyToDataTable();
+                DataTable dtFacturas = dataSet.Tables[0].AsEnumerable().GroupBy(row => new { FechaFactura = row.Field<DateTime?>("FECHA_FAC"), NumFactura = row.Field<string>("FACTURA") }).Select(group => group.First()).CopyToDataTable();
 
-                foreach (DataRow item in dataSet.Tables[0].Rows)
+                foreach (DataRow item in dtFacturas.Rows)
                 {
                     if (serFact.Contains(item["EMPRESA"].ToString()))
                     {
@@ -117,8 +117,8 @@ namespace CallaBex.Diagnostic.AntifraudLaw.DataAccess
 
                 // Sorting by series before date keeps each company/series group together, which
                 // the group-change detection below relies on.
-                dataSet.Tables[0].DefaultView.Sort = "EMPRESA, SERIE, FECHA_FAC, FACTURA";
-                DataTable dtOrdenado = dataSet.Tables[0].DefaultView.ToTable();
+                dtFacturas.DefaultView.Sort = "EMPRESA, SERIE, FECHA_FAC, FACTURA";
+                DataTable dtOrdenado = dtFacturas.DefaultView.ToTable();
 
                 string empresa = "";
                 string serie = "";
@@ -197,7 +197,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.DataAccess
                     int comparacionActual = string.Compare(actual, anterior);
 
                     // Verificar si la factura actual es mayor que la anterior
-                    if (comparacionActual != 1)
+                    if (comparacionActual <= 0)
                     {
                         return false;
                     }

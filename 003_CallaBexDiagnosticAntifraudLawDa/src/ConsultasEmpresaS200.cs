@@ -476,7 +476,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.DataAccess
             var ds = new DataSet();
             using (var dbConnection = ConnectionFactory.GetDbConnection(connectionData))
             {
-                using (var dbCommand = CommandFactory.GetDbCommand("select CodigoEmpresa,empresa from lsysIni inner join empresas on empresas.CodigoEmpresa = lsysIni.sysGrupo where lsysIni.sysGrupo in (" + lisEmpresasFiltro + ") and sysUsuario = 0 and sysFicheroIni = 'CUESTIONARIO' AND sysSeccion = 'GES' AND sysItem = 'DistintasTransFactura' and sysContenidoIni = -1", dbConnection))
+                using (var dbCommand = CommandFactory.GetDbCommand("select CodigoEmpresa,empresa from lsysIni inner join empresas on empresas.CodigoEmpresa = lsysIni.sysGrupo where lsysIni.sysGrupo in (" + lisEmpresasFiltro + ") and sysUsuario = 0 and sysFicheroIni = 'CUESTIONARIO' AND sysSeccion = 'GES' AND sysItem = 'DistintasTransFactura' and sysContenidoIni = '-1'", dbConnection))
                 {
                     var dataAdapter = CommandFactory.GetDbDataAdapter(dbCommand);
                     dataAdapter.FillSchema(ds, SchemaType.Source);

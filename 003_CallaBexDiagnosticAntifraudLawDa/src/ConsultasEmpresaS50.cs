@@ -261,7 +261,8 @@ namespace CallaBex.Diagnostic.AntifraudLaw.DataAccess
                         parameterEmp.Value = codEmpresa;
                         command.Parameters.Add(parameterEmp);
 
-                        return Convert.ToBoolean(command.ExecuteScalar());
+                        object diagnosed = command.ExecuteScalar();
+                        return diagnosed != DBNull.Value && Convert.ToBoolean(diagnosed);
                     }
                 }
             }
@@ -290,7 +291,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.DataAccess
                     result = command.ExecuteScalar();
                 }
 
-                if (result != null && !String.IsNullOrEmpty((string)result))
+                if (result != null && result != DBNull.Value && !String.IsNullOrEmpty((string)result))
                 {
                     using (IDbConnection connectionX3 = ConnectionFactory.GetDbConnection(new SqlConnectionData() { database = result.ToString().Trim(), userName = connectionDataComunes.userName, userPassword = connectionDataComunes.userPassword, serverInstance = connectionDataComunes.serverInstance }))
                     {

@@ -47,21 +47,29 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
         }
 
         /// <summary>
-        /// Runs the S50 checks on the two companies of group 0001 in 2024AA, with the Spanish
-        /// regional settings that the first check asks for.
+        /// The S50 checks on the two companies of group 0001 in 2024AA.
         /// </summary>
-        internal static IList<DiagnosticResult> RunS50(SqlStandIn sql)
+        private static DiagnosticsManagerS50 S50Manager(SqlStandIn sql)
+        {
+            var companies = new List<DiagnosticBase.SourceCompanyDataForTesting>
+            {
+                new DiagnosticBase.SourceCompanyDataForTesting { grupoEmpresaS50 = "0001", codigoEmpresa = "01", nombreEmpresa = "Alfa SL", sqlDatabase = "2024AA" },
+                new DiagnosticBase.SourceCompanyDataForTesting { grupoEmpresaS50 = "0001", codigoEmpresa = "02", nombreEmpresa = "Beta SL", sqlDatabase = "2024AA" }
+            };
+            return new DiagnosticsManagerS50(sql.Server, SqlStandIn.User, SqlStandIn.Password, companies, null);
+        }
+
+        /// <summary>
+        /// Runs the checks in a culture with the Spanish date and number patterns that the first
+        /// check asks for.
+        /// </summary>
+        private static IList<DiagnosticResult> Run(DiagnosticsManagerS50 manager, CultureInfo spanishPatterns)
         {
             CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("es-ES");
+            Thread.CurrentThread.CurrentCulture = spanishPatterns;
             try
             {
-                var companies = new List<DiagnosticBase.SourceCompanyDataForTesting>
-                {
-                    new DiagnosticBase.SourceCompanyDataForTesting { grupoEmpresaS50 = "0001", codigoEmpresa = "01", nombreEmpresa = "Alfa SL", sqlDatabase = "2024AA" },
-                    new DiagnosticBase.SourceCompanyDataForTesting { grupoEmpresaS50 = "0001", codigoEmpresa = "02", nombreEmpresa = "Beta SL", sqlDatabase = "2024AA" }
-                };
-                return new DiagnosticsManagerS50(sql.Server, SqlStandIn.User, SqlStandIn.Password, companies, null).RunDiagnostics();
+                return manager.RunDiagnostics();
             }
             finally
             {
@@ -69,10 +77,13 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
             }
         }
 
+        internal static IList<DiagnosticResult> RunS50(SqlStandIn sql) => Run(S50Manager(sql), new CultureInfo("es-ES"));
+
         [Fact]
         public void S50RunPassesAndFailsChecksOnTheSqlDataAndReportsFailedQueries()
         {
-            IList<DiagnosticResult> results = RunS50(_sql);
+            DiagnosticsManagerS50 manager = S50Manager(_sql);
+            IList<DiagnosticResult> results = Run(manager, new CultureInfo("es-ES"));
 
             Assert.Equal(TestResult.OK, Named(results, "Nuevo sistema de seguridad en personalizaciones").DiagnosticTestResult);
             DiagnosticResult duplicated = Named(results, "Varias empresas con mismo nombre y/o NIF");
@@ -86,6 +97,10 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
             Assert.Equal(TestResult.Error, imported.DiagnosticTestResult);
             Assert.Contains("0001 - Grupo Uno - 01 - Alfa SL", imported.DiagnosticResultText[0]._body);
             Assert.DoesNotContain(" - 02 - ", imported.DiagnosticResultText[0]._body);
+            // Invoices repeated with the same date and number count once, so 0001, 0001, 0002 are
+            // consecutive; a group whose CODCOM has no row excludes no customer code.
+            Assert.Equal(TestResult.OK, Named(results, "Correlación de númeración y fecha de expedición de facturas").DiagnosticTestResult);
+            Assert.Equal(TestResult.OK, Named(results, "Clientes sin datos fiscales").DiagnosticTestResult);
 
             // A check whose query fails gives an Error result with the server's message, and the
             // run goes on to the checks after it.
@@ -93,6 +108,16 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
             Assert.Equal(TestResult.Error, failed.DiagnosticTestResult);
             Assert.StartsWith("Mensaje devuelto: Invalid object name 'REPLAN'.", failed.DiagnosticResultText[0]._body);
             Assert.Equal("Importación de asientos de factura de venta usando Add-on Importador Excel de facturas en asientos", results.Last().DiagnosticName);
+
+            // The same manager run again, where the clock shows 12 hours: the entries are counted
+            // afresh, and the installation date reaches the server as a date, whatever the
+            // culture's time format.
+            CultureInfo twelveHours = (CultureInfo)new CultureInfo("es-ES").Clone();
+            twelveHours.DateTimeFormat.LongTimePattern = "h:mm:ss tt";
+            twelveHours.DateTimeFormat.AMDesignator = "a. m.";
+            twelveHours.DateTimeFormat.PMDesignator = "p. m.";
+            DiagnosticResult again = Named(Run(manager, twelveHours), "Asientos importados directamente a base de datos");
+            Assert.Equal(imported.DiagnosticResultText[0]._body, again.DiagnosticResultText[0]._body);
         }
 
         [Fact]

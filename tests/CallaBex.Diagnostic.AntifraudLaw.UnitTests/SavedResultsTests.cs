@@ -63,7 +63,21 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
             Assert.Equal(TestResult.Error, DiagnosticsSavedResultsManager.GetGlobalResult(new[] { Result("a", 100), Result("b", 60) }));
             DiagnosticsSavedResultsManager.ResultsHaveBeenValidated = true;
             Assert.Equal(TestResult.Validated, DiagnosticsSavedResultsManager.GetGlobalResult(new[] { Result("a", 160) }));
+
+            // A saved run loaded after a validated one is judged on its own.
+            DeleteSavedRuns();
+            DiagnosticsSavedResultsManager.SaveDiagnosticsToDisk(new[] { Result("validada", 160) }, "/s50/terminal", Companies("01"));
             DiagnosticsSavedResultsManager.ResultsHaveBeenValidated = false;
+            DiagnosticsSavedResultsManager.SaveDiagnosticsToDisk(new[] { Result("fallida", 160) }, "/s50/terminal", Companies("02"));
+            IList<string> runs = DiagnosticsSavedResultsManager.PreviousDiagnosticsFilesAvailable("/s50/terminal");
+            foreach (string run in new[] { " - Resultado: Instalación validada", " - Resultado: Instalación no preparada" })
+            {
+                DiagnosticsSavedResultsManager.ChosenPreviousResult = runs.Single(description => description.EndsWith(run));
+                Assert.True(DiagnosticsSavedResultsManager.LoadSingleDiagnostic(out IList<DiagnosticResult> results, out _));
+            }
+            Assert.Equal(TestResult.Error, DiagnosticsSavedResultsManager.GetGlobalResult(new[] { Result("fallida", 160) }));
+            DiagnosticsSavedResultsManager.ResultsHaveBeenValidated = false;
+            DeleteSavedRuns();
         }
     }
 }

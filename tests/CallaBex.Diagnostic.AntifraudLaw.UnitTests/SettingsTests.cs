@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using CallaBex.Diagnostic.AntifraudLaw.BizRules;
 using CallaBex.Diagnostic.AntifraudLaw.BizRules.Tools;
 using Xunit;
@@ -33,6 +34,10 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
         [Fact]
         public void VisualConfigurationIsCreatedForTheBusinessUnitOfTheAppSettings()
         {
+            // A licence's unit does not replace the Canal of the app settings, even before the
+            // unit was first read.
+            typeof(ConfigFileManagerDeprecated).GetField("_selectedBusinessUnit", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            ConfigFileManagerDeprecated.SetNewSelectedBusinessUnitFromHBLicense("DPA", "");
             ConfigFileManagerDeprecated.DeleteCurrentVisualConfig();
             Assert.Equal(ConfigFileManagerDeprecated.AvailableBusinessUnits.Canal, ConfigFileManagerDeprecated.selectedBusinessUnit);
             Assert.Equal("900 000 002", ConfigFileManagerDeprecated.currentVisualElements[ConfigFileManagerDeprecated.CustomizedVisualControls.Phone]);

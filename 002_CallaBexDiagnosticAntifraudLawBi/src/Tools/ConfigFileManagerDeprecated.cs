@@ -97,11 +97,10 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules.Tools
         /// </summary>
         public static void SetNewSelectedBusinessUnitFromHBLicense(string BUFromLicense, string fullLicenseStringRetrieved)
         {
-            // The Canal guard only sees a value already cached. If the getter has not run yet, the
-            // field is null, the license value is stored, and the app setting is then never read.
-            // A license never sets Canal, and an unknown code throws with the full license string.
-            // Visual elements already cached are not reloaded.
-            if(_selectedBusinessUnit != AvailableBusinessUnits.Canal)
+            // The Canal guard reads the property, so the app setting is read first if it has not
+            // been yet. A license never sets Canal, and an unknown code throws with the full
+            // license string. Visual elements already cached are not reloaded.
+            if(selectedBusinessUnit != AvailableBusinessUnits.Canal)
             {
                 switch (BUFromLicense)
                 {

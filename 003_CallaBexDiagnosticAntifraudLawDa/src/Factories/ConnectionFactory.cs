@@ -224,10 +224,12 @@ namespace CallaBex.Diagnostic.AntifraudLaw.DataAccess.Factories
                 }
             }
 
-            // Both caches are cleared together, so the next GetDbConnection checks again that the
-            // database exists and opens a new connection.
+            // Both caches are cleared together, with the master connection, so the next
+            // GetDbConnection checks again that the database exists and opens a new connection.
             _connectionPool.Clear();
             _validDatabasesCache.Clear();
+            _connectionMaster?.Dispose();
+            _connectionMaster = null;
         }
 
     }
