@@ -44,11 +44,17 @@ namespace CallaBex.Diagnostic.AntifraudLaw.Setup.Domain
                     string act_ftp = LeerConfigIni("[ACT_FTP]", _pathServer, "setup.ini");
                     string ftp_librerias_dts = LeerConfigIni("[FTP_LIBRERIAS_DTS]", _pathServer, "setup.ini");
                     // Only the exact lowercase text "true" copies both settings into AppSettings.
-                    // Any other value leaves earlier settings untouched.
+                    // Any other value leaves earlier settings untouched. AppSettings itself is
+                    // read-only, so they are written to the exe's configuration and read again.
                     if (act_ftp == "true")
                     {
-                        ConfigurationManager.AppSettings["ACT_FTP"] = act_ftp;
-                        ConfigurationManager.AppSettings["FTP_LIBRERIAS_DTS"] = ftp_librerias_dts;
+                        Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+                        config.AppSettings.Settings.Remove("ACT_FTP");
+                        config.AppSettings.Settings.Add("ACT_FTP", act_ftp);
+                        config.AppSettings.Settings.Remove("FTP_LIBRERIAS_DTS");
+                        config.AppSettings.Settings.Add("FTP_LIBRERIAS_DTS", ftp_librerias_dts);
+                        config.Save(ConfigurationSaveMode.Modified);
+                        ConfigurationManager.RefreshSection("appSettings");
                     }
                 }
                 return _pathServer;
@@ -110,7 +116,8 @@ namespace CallaBex.Diagnostic.AntifraudLaw.Setup.Domain
         /// <summary>
         /// Returns the trimmed line that follows the first line equal to the trimmed tag. Returns
         /// "" when the tag is blank, the file is missing, the tag is absent, or reading fails. A
-        /// tag on the last line also gives "", because the null read throws and is caught.
+        /// tag on the last line also gives "", because the null read throws and is caught; the
+        /// file is closed either way.
         /// </summary>
         protected string LeerConfigIni(string etiqueta, string rutaIni = "", string ficheroIni = "")
         {
@@ -127,18 +134,20 @@ namespace CallaBex.Diagnostic.AntifraudLaw.Setup.Domain
                     s = Path.Combine(rutaIni, !string.IsNullOrEmpty(ficheroIni) && ficheroIni.Trim().Length > 0 ? ficheroIni : "config.ini");
                     if (File.Exists(s))
                     {
-                        _leerIni = File.OpenText(s);
-                        while ((val = _leerIni.ReadLine()) != null)
+                        using (_leerIni = File.OpenText(s))
                         {
-                            val = val.Trim();
-                            if (val == etiqueta)
+                            while ((val = _leerIni.ReadLine()) != null)
                             {
-                                val = _leerIni.ReadLine().Trim();
-                                exiteEtiqueta = true;
-                                break;
+                                val = val.Trim();
+                                if (val == etiqueta)
+                                {
+                                    val = _leerIni.ReadLine().Trim();
+                                    exiteEtiqueta = true;
+                                    break;
+                                }
                             }
+                            _leerIni.Close();
                         }
-                        _leerIni.Close();
                     }
                     if (!exiteEtiqueta)
                     {

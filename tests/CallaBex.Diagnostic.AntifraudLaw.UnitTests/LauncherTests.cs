@@ -17,6 +17,8 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
             // The wizard is replaced by a script that writes down the arguments it gets.
             string wizard = Path.Combine(installFolder, "CallaBex.Diagnostic.AntifraudLaw.exe");
             File.WriteAllText(wizard, "#!/bin/sh\nprintf '%s\\n' \"$@\" > arguments.txt\n");
+            // An installation whose setup.ini turns the FTP update on.
+            File.WriteAllLines(Path.Combine(installFolder, "setup.ini"), new[] { "[ACT_FTP]", "true", "[FTP_LIBRERIAS_DTS]", "librerias" });
             Process.Start("chmod", "+x \"" + wizard + "\" \"" + Path.Combine(installFolder, "CallaBex.Diagnostic.AntifraudLaw.Setup.exe") + "\"").WaitForExit();
 
             var start = new ProcessStartInfo("mono", "CallaBex.Diagnostic.AntifraudLaw.Setup.exe pathS50=/s50 \"terminal=Mi terminal\"") { WorkingDirectory = installFolder, UseShellExecute = false };
