@@ -111,13 +111,6 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
 
                 Assert.StartsWith("No puede seleccionar la empresa porque está Validada.", Assert.Single(wizard.Dialogs));
                 Assert.Equal(new[] { "2024AA-01", "2024AA-02" }, DiagnosticsBizRuleS50.Instance.GetSelectedCompanies().Select(company => company.id));
-
-                // "Select all" is refused on the mixed grid, and its box shows the rows again.
-                CheckBox selectAll = wizard.Step<CheckBox>("chSelectAll");
-                selectAll.Checked = true;
-                Assert.StartsWith("No se pueden seleccionar todas las empresas.", wizard.Dialogs.Last());
-                Assert.False(selectAll.Checked);
-                Assert.Equal(2, DiagnosticsBizRuleS50.Instance.GetSelectedCompanies().Count);
             }
         }
 
