@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 
 namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
 {
@@ -27,11 +26,8 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UnitTests
                 root = Path.GetDirectoryName(root);
             string program = Path.Combine(root, "stubs", name, "bin", name + "StandIn.dll");
             _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{program}\" {Port} {arguments}") { UseShellExecute = false, RedirectStandardOutput = true });
-            for (int i = 0; i < 100; i++)
-            {
-                try { using (new TcpClient("127.0.0.1", Port)) return; }
-                catch (SocketException) { Thread.Sleep(100); }
-            }
+            // Each stand-in writes a line once it listens; a connection made any sooner can upset it.
+            _process.StandardOutput.ReadLine();
         }
 
         protected static string NewFolder(string prefix) => Path.Combine(Path.GetTempPath(), prefix + Path.GetRandomFileName());
