@@ -76,7 +76,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
             this.dgResult.Size = new System.Drawing.Size(691, 462);
             this.dgResult.TabIndex = 26;
             this.dgResult.CellContentClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dgResult_CellContentClick);
-            this.dgResult.CellFormatting += new System.Windows.Forms.DataGridViewCellFormattingEventHandler(this.dataGridView1_CellFormatting);
+            this.dgResult.CellFormatting += new System.Windows.Forms.DataGridViewCellFormattingEventHandler(this.dgResult_CellFormatting);
             this.dgResult.CellMouseEnter += new System.Windows.Forms.DataGridViewCellEventHandler(this.dgResult_CellMouseEnter);
             this.dgResult.CellMouseLeave += new System.Windows.Forms.DataGridViewCellEventHandler(this.dgResult_CellMouseLeave);
             this.dgResult.SelectionChanged += new System.EventHandler(this.dgResult_SelectionChanged);

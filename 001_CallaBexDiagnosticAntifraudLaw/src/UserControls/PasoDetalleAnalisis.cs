@@ -173,7 +173,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
 
         ///Se dispara después de dibujar el control pero antes de mostrar el valor
         ///se dispara por cada celda que hay en el control
-        private void dataGridView1_CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
+        private void dgResult_CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
         {
 
                 ///si el estado

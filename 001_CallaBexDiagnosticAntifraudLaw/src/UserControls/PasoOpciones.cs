@@ -252,16 +252,16 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
         /// </summary>
         private void CheckAllCompaniesSelectedCheckbox()
         {
-            // Despite the name, this ends true only when every row is ticked. An empty grid also
+            // This ends true only when every row is ticked. An empty grid also
             // leaves it true, because the loop never runs.
-            bool isOnlyOneCompanySelected = true;
+            bool allCompaniesSelected = true;
             foreach (DataGridViewRow row in gridEmpresa.Rows)
             {
                 // Convert.ToBoolean turns a null or DBNull cell into false, so an unset row counts
                 // as not selected.
                 if (!Convert.ToBoolean(row.Cells[0].Value))
                 {
-                    isOnlyOneCompanySelected = false;
+                    allCompaniesSelected = false;
                     break;
                 }
             }
@@ -269,7 +269,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.UserControls
             // chSelectAll_CheckedChanged and overwrite every row's "sel" value. The event is
             // re-attached right after, so user clicks still reach the handler.
             this.chSelectAll.CheckedChanged -= new System.EventHandler(this.chSelectAll_CheckedChanged);
-            chSelectAll.Checked = isOnlyOneCompanySelected;
+            chSelectAll.Checked = allCompaniesSelected;
             this.chSelectAll.CheckedChanged += new System.EventHandler(this.chSelectAll_CheckedChanged);
         }
 
