@@ -140,7 +140,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
             this._diagnostics.Add(new TestCorrectiveInvoice());
 
             // 3.2) Test for Config corrective invoices
-            this._diagnostics.Add(new TestoConfigCorrectiveInvoices());
+            this._diagnostics.Add(new TestConfigCorrectiveInvoices());
                 
             // 3.1) Clientes 
             if (!String.IsNullOrWhiteSpace(codigoEmpGES))

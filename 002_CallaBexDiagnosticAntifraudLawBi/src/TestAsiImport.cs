@@ -184,24 +184,24 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
             }
 
                 // TEST RESULT
-                IndividualTestResult iTestRest = new IndividualTestResult();
-                iTestRest._header = "";
-                toReturn.DiagnosticResultText = new List<IndividualTestResult>() { iTestRest };
+                IndividualTestResult iTestResult = new IndividualTestResult();
+                iTestResult._header = "";
+                toReturn.DiagnosticResultText = new List<IndividualTestResult>() { iTestResult };
                 toReturn.DiagnosticHelpURI = BaseHelpUrl + "TestAsiImportado.html";
 
                 // RESULTADOS
                 if (dictAsi.Count == 0)
                 {
-                    iTestRest._body = ""; 
-                    toReturn.DiagnosticResultText = new List<IndividualTestResult>() { iTestRest };
+                    iTestResult._body = ""; 
+                    toReturn.DiagnosticResultText = new List<IndividualTestResult>() { iTestResult };
                     toReturn.DiagnosticTestResult = TestResult.OK;
                     toReturn.DiagnosticColor = TestResultColor.Green;
                     toReturn.DiagnosticSeverityValue = 0;
                 }
                 else
                 {
-                    iTestRest._body = MensajeError();
-                    toReturn.DiagnosticResultText = new List<IndividualTestResult>() { iTestRest };
+                    iTestResult._body = MensajeError();
+                    toReturn.DiagnosticResultText = new List<IndividualTestResult>() { iTestResult };
                     toReturn.DiagnosticTestResult = TestResult.Error;
                     toReturn.DiagnosticColor = TestResultColor.Blue;
                     // Detected entries give Error with severity 0, so this test never adds to the

@@ -61,16 +61,16 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
 
             }
 
-            string sWSReult = "";
+            string sWSResult = "";
             // If the web service returns nothing, -1 stays and the comparison below cannot fail,
             // so the test passes.
             int nVersion = -1;
 
             DiagnosticsWebservices dws = new DiagnosticsWebservices();
-            sWSReult = dws.GetResultToWebservice();
+            sWSResult = dws.GetResultToWebservice();
 
-            if (!String.IsNullOrEmpty(sWSReult))
-                nVersion = GetVersionAvailable50_2026Compatible(sWSReult, out bool VerifyHash);
+            if (!String.IsNullOrEmpty(sWSResult))
+                nVersion = GetVersionAvailable50_2026Compatible(sWSResult, out bool VerifyHash);
 
             if (String.IsNullOrEmpty(PathSage50Terminal))
                 PathSage50Terminal = DiagnosticsBizRuleS50.Instance.PathSage50Terminal;

@@ -140,7 +140,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.DataAccess
             return ds.Tables[0];
         }
 
-        public DataTable GetEmpresasTestoConfigCorrectiveInvoices(SqlConnectionData connectionData, string lisEmpresasFiltro)
+        public DataTable GetEmpresasTestConfigCorrectiveInvoices(SqlConnectionData connectionData, string lisEmpresasFiltro)
         {
             var ds = new DataSet();
             using (var dbConnection = ConnectionFactory.GetDbConnection(connectionData))

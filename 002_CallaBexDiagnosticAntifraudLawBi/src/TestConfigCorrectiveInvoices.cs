@@ -10,7 +10,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
     /// Lists the companies that have no corrective-invoice series defined; any company listed turns
     /// the result red.
     /// </summary>
-    public class TestoConfigCorrectiveInvoices : DiagnosticBase
+    public class TestConfigCorrectiveInvoices : DiagnosticBase
     {
         internal override string GetID()
         {
@@ -71,7 +71,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
 
             ConsultasEmpresaS200 datEmpresasS200 = new ConsultasEmpresaS200();
 
-            DataTable dt = datEmpresasS200.GetEmpresasTestoConfigCorrectiveInvoices(conData, sCodigoEmpresa);
+            DataTable dt = datEmpresasS200.GetEmpresasTestConfigCorrectiveInvoices(conData, sCodigoEmpresa);
 
             if (dt != null && dt.Rows.Count > 0)
             {
