@@ -46,11 +46,11 @@ namespace CallaBex.Diagnostic.AntifraudLaw.DataAccess
                                     FROM MODULOS 
                                     WHERE (tipo = 3 OR tipo = 6) AND VISIBLE = 1", dbConnection))
                 {
-                    var dataAdapterS = CommandFactory.GetDbDataAdapter(selectCommand);
+                    var dataAdapter = CommandFactory.GetDbDataAdapter(selectCommand);
                     // FillSchema runs before Fill so the returned table carries the source column
                     // types and keys, not only the data.
-                    dataAdapterS.FillSchema(dataSet, SchemaType.Source);
-                    dataAdapterS.Fill(dataSet);
+                    dataAdapter.FillSchema(dataSet, SchemaType.Source);
+                    dataAdapter.Fill(dataSet);
                 }
             }
 

@@ -191,8 +191,8 @@ namespace CallaBex.Diagnostic.AntifraudLaw.DataAccess
                 }
                 else
                 {
-                    string actual = Convert.ToString(listaFacturas[i]);
-                    string anterior = Convert.ToString(listaFacturas[i - 1]);
+                    string actual = listaFacturas[i];
+                    string anterior = listaFacturas[i - 1];
 
                     int comparacionActual = string.Compare(actual, anterior);
 

@@ -293,9 +293,9 @@ namespace CallaBex.Diagnostic.AntifraudLaw.DataAccess
 
                 if (result != null && result != DBNull.Value && !String.IsNullOrEmpty((string)result))
                 {
-                    using (IDbConnection connectionX3 = ConnectionFactory.GetDbConnection(new SqlConnectionData() { database = result.ToString().Trim(), userName = connectionDataComunes.userName, userPassword = connectionDataComunes.userPassword, serverInstance = connectionDataComunes.serverInstance }))
+                    using (IDbConnection connectionFactucert = ConnectionFactory.GetDbConnection(new SqlConnectionData() { database = result.ToString().Trim(), userName = connectionDataComunes.userName, userPassword = connectionDataComunes.userPassword, serverInstance = connectionDataComunes.serverInstance }))
                     {
-                        using (IDbCommand command = CommandFactory.GetDbCommand("SELECT ACTIVAR FROM cfg_addon WHERE EMPRESA = @codEmp AND SISTEMA = 1", connectionX3))
+                        using (IDbCommand command = CommandFactory.GetDbCommand("SELECT ACTIVAR FROM cfg_addon WHERE EMPRESA = @codEmp AND SISTEMA = 1", connectionFactucert))
                         {
                             IDbDataParameter parameterEmp = command.CreateParameter();
                             parameterEmp.ParameterName = "@codEmp";
