@@ -20,9 +20,9 @@ namespace CallaBex.Diagnostic.AntifraudLaw.LogWriterHelper
 
         #region Private subs and functions
 
-        private static string debugFileName1 = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), LogFilename);
-        private static string debugFileName2 = Path.Combine(Path.GetTempPath(), LogFilename);
-        private static string debugFilenameDefinitive = debugFileName1;
+        private static string debugFileNameBesideAssembly = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), LogFilename);
+        private static string debugFileNameInTemp = Path.Combine(Path.GetTempPath(), LogFilename);
+        private static string debugFilenameDefinitive = debugFileNameBesideAssembly;
 
         private static bool writeLog
         {
@@ -34,14 +34,14 @@ namespace CallaBex.Diagnostic.AntifraudLaw.LogWriterHelper
                 {
                     // The file beside the assembly wins over the one in the temp folder when both
                     // exist.
-                    if (File.Exists(debugFileName1))
+                    if (File.Exists(debugFileNameBesideAssembly))
                     {
-                        debugFilenameDefinitive = debugFileName1;
+                        debugFilenameDefinitive = debugFileNameBesideAssembly;
                         _logStatus = 1;
                     }
-                    else if (File.Exists(debugFileName2))
+                    else if (File.Exists(debugFileNameInTemp))
                     {
-                        debugFilenameDefinitive = debugFileName2;
+                        debugFilenameDefinitive = debugFileNameInTemp;
                         _logStatus = 1;
                     }
                     else
