@@ -94,32 +94,32 @@ namespace CallaBex.Diagnostic.AntifraudLaw.Setup
 
         private static bool LaunchProgram(string[] args = null)
         {
-            Process launcherProcess = null;
+            Process programProcess = null;
             // If the checker executable is missing, nothing starts and the method still returns
             // true.
             if (File.Exists(mainExeFilename))
             {
-                launcherProcess = new Process();
+                programProcess = new Process();
 
-                launcherProcess.EnableRaisingEvents = false;
+                programProcess.EnableRaisingEvents = false;
                 // The working directory is the launcher's folder, while FileName stays relative,
                 // so the executable is resolved against that folder as long as the File.Exists
                 // check succeeded from the same directory.
-                launcherProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                launcherProcess.StartInfo.UseShellExecute = false;
-                launcherProcess.StartInfo.RedirectStandardError = true;
-                launcherProcess.StartInfo.FileName = mainExeFilename;
-                launcherProcess.StartInfo.CreateNoWindow = true;
-                launcherProcess.StartInfo.WindowStyle = ProcessWindowStyle.Maximized;
+                programProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                programProcess.StartInfo.UseShellExecute = false;
+                programProcess.StartInfo.RedirectStandardError = true;
+                programProcess.StartInfo.FileName = mainExeFilename;
+                programProcess.StartInfo.CreateNoWindow = true;
+                programProcess.StartInfo.WindowStyle = ProcessWindowStyle.Maximized;
                 // The checker always receives "noupdate" first, followed by each original argument
                 // wrapped in quotes and separated by spaces.
-                launcherProcess.StartInfo.Arguments = "noupdate";
+                programProcess.StartInfo.Arguments = "noupdate";
 
                 // Paso los parametros de entrada
                 if (args != null)
                     foreach (string arg in args)
-                        launcherProcess.StartInfo.Arguments += " \"" + arg + "\" ";
-                launcherProcess.Start();
+                        programProcess.StartInfo.Arguments += " \"" + arg + "\" ";
+                programProcess.Start();
             }
             return true;
         }
