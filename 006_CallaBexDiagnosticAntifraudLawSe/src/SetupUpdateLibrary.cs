@@ -122,19 +122,19 @@ namespace CallaBex.Diagnostic.AntifraudLaw.Setup.Domain
         protected string LeerConfigIni(string etiqueta, string rutaIni = "", string ficheroIni = "")
         {
             StreamReader _leerIni;
-            string s = string.Empty;
+            string rutaFichero = string.Empty;
             string val = string.Empty;
-            bool exiteEtiqueta = false;
+            bool existeEtiqueta = false;
             try
             {
                 if (!string.IsNullOrEmpty(etiqueta) && etiqueta.Trim().Length > 0)
                 {
                     etiqueta = etiqueta.Trim();
                     // Falls back to config.ini in rutaIni when no file name is given.
-                    s = Path.Combine(rutaIni, !string.IsNullOrEmpty(ficheroIni) && ficheroIni.Trim().Length > 0 ? ficheroIni : "config.ini");
-                    if (File.Exists(s))
+                    rutaFichero = Path.Combine(rutaIni, !string.IsNullOrEmpty(ficheroIni) && ficheroIni.Trim().Length > 0 ? ficheroIni : "config.ini");
+                    if (File.Exists(rutaFichero))
                     {
-                        using (_leerIni = File.OpenText(s))
+                        using (_leerIni = File.OpenText(rutaFichero))
                         {
                             while ((val = _leerIni.ReadLine()) != null)
                             {
@@ -142,14 +142,14 @@ namespace CallaBex.Diagnostic.AntifraudLaw.Setup.Domain
                                 if (val == etiqueta)
                                 {
                                     val = _leerIni.ReadLine().Trim();
-                                    exiteEtiqueta = true;
+                                    existeEtiqueta = true;
                                     break;
                                 }
                             }
                             _leerIni.Close();
                         }
                     }
-                    if (!exiteEtiqueta)
+                    if (!existeEtiqueta)
                     {
                         val = "";
                     }
