@@ -194,9 +194,9 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
         private string MensajeError()
         {
             string msg = string.Empty;
-            string doubleBreakLine = "<br/>";
+            string newLine = "<br/>";
 
-            msg = "Existen empresas duplicadas. La nueva Ley Antifraude especifica que la gestión de una empresa se debe realizar en una sola empresa." + doubleBreakLine;
+            msg = "Existen empresas duplicadas. La nueva Ley Antifraude especifica que la gestión de una empresa se debe realizar en una sola empresa." + newLine;
             msg += "Si son empresas para pruebas, modifica la información fiscal para evitar sospechas de doble contabilidad, si no las usas elimínalas.";
 
             return msg;

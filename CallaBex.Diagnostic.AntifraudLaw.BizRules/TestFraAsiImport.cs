@@ -236,15 +236,15 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
         private string MensajeError()
         {
             string msg = string.Empty;
-            string doubleBreakLine = "<br/>";
+            string newLine = "<br/>";
 
-            msg = "Se ha detectado que se están importando facturas y sus asientos directamente en base de datos." + doubleBreakLine;
-            msg += "Revisa los procesos de importación de datos que estás usando en las siguientes empresas:" + doubleBreakLine + doubleBreakLine;
+            msg = "Se ha detectado que se están importando facturas y sus asientos directamente en base de datos." + newLine;
+            msg += "Revisa los procesos de importación de datos que estás usando en las siguientes empresas:" + newLine + newLine;
 
             // The message lists one line per flagged company, in the dictionary's order.
             foreach (var item in dictFra)
             {
-                msg += item.Value + doubleBreakLine;
+                msg += item.Value + newLine;
             }
 
             return msg;

@@ -200,9 +200,9 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
         private string MensajeError()
         {
             string msg = string.Empty;
-            string doubleBreakLine = "<br/>";
+            string newLine = "<br/>";
 
-            msg = "Existen facturas en las cuales has incluido en el número de factura caracteres que podrían dar problemas cuando se certifiquen facturas por la Ley Antifraude." + doubleBreakLine;
+            msg = "Existen facturas en las cuales has incluido en el número de factura caracteres que podrían dar problemas cuando se certifiquen facturas por la Ley Antifraude." + newLine;
             msg += "Cuando actives la facturación certificada para cumplir con la Ley Antifraude se incluyen controles para no usar determinados símbolos en las series o números de facturas.";
 
             return msg;

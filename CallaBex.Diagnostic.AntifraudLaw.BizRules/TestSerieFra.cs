@@ -157,18 +157,18 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules
         /// </summary>
         private string MensajeError()
         {
-            string str1 = string.Empty;
-            string str2 = "<br/>";
+            string message = string.Empty;
+            string newLine = "<br/>";
 
 
-            str1 = "Se ha detectado que no tienes configurado trabajar con series de documentos en las siguientes empresas." + str2;
-            str1 += "Ten en cuenta que cuando actives la facturación certificada para cumplir con la Ley Antifraude pasarás a trabajar con series en las facturas de venta." + str2 + str2;
+            message = "Se ha detectado que no tienes configurado trabajar con series de documentos en las siguientes empresas." + newLine;
+            message += "Ten en cuenta que cuando actives la facturación certificada para cumplir con la Ley Antifraude pasarás a trabajar con series en las facturas de venta." + newLine + newLine;
 
             foreach (KeyValuePair<string, string> pair in dictEmp)
             {
-                str1 = str1 + pair.Value + str2;
+                message = message + pair.Value + newLine;
             }
-            return str1;
+            return message;
         }
     }
 

@@ -47,14 +47,14 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules.DiagnosticS200
                     lisEmpresasFiltro += "," + itemCompany.codigoEmpresa;
                 }
             }
-            SqlConnectionData mySqlConecctionData = new SqlConnectionData
+            SqlConnectionData mySqlConnectionData = new SqlConnectionData
             {
                 serverInstance = databaseServer,
                 userName = databaseUser,
                 userPassword = databasePassword,
                 database = sourceCompaniesData[0].sqlDatabase
             };
-            DataTable result = new ConsultasEmpresaS200().GetEmpresasTestCalcExpedients(mySqlConecctionData, lisEmpresasFiltro);
+            DataTable result = new ConsultasEmpresaS200().GetEmpresasTestCalcExpedients(mySqlConnectionData, lisEmpresasFiltro);
             if (result != null && result.Rows.Count > 0)
             {
                 foreach (DataRow row in result.Rows)

@@ -72,7 +72,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules.DiagnosticS200
                     lisEmpresasFiltro += "," + itemCompany.codigoEmpresa;
                 }
             }
-            SqlConnectionData mySqlConecctionData = new SqlConnectionData
+            SqlConnectionData mySqlConnectionData = new SqlConnectionData
             {
                 serverInstance = databaseServer,
                 userName = databaseUser,
@@ -80,7 +80,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules.DiagnosticS200
                 database = sourceCompaniesData[0].sqlDatabase
 
             };
-            DataTable result = new ConsultasEmpresaS200().GetEmpresasTestCalcSalesContract(mySqlConecctionData, lisEmpresasFiltro);
+            DataTable result = new ConsultasEmpresaS200().GetEmpresasTestCalcSalesContract(mySqlConnectionData, lisEmpresasFiltro);
             // A null table or one with zero rows leaves the list empty, which counts as OK.
             if (result != null && result.Rows.Count > 0)
             {

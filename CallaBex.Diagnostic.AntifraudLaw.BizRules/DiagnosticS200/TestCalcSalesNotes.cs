@@ -66,7 +66,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules.DiagnosticS200
                     lisEmpresasFiltro += "," + itemCompany.codigoEmpresa;
                 }
             }
-            SqlConnectionData mySqlConecctionData = new SqlConnectionData
+            SqlConnectionData mySqlConnectionData = new SqlConnectionData
             {
                 serverInstance = databaseServer,
                 userName = databaseUser,
@@ -74,7 +74,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules.DiagnosticS200
                 database = sourceCompaniesData[0].sqlDatabase
 
             };
-            DataTable result = new ConsultasEmpresaS200().GetEmpresasTestCalcSalesNotes(mySqlConecctionData, lisEmpresasFiltro);
+            DataTable result = new ConsultasEmpresaS200().GetEmpresasTestCalcSalesNotes(mySqlConnectionData, lisEmpresasFiltro);
             // No table or no rows means no affected company, so the test passes.
             if (result != null && result.Rows.Count > 0)
             {

@@ -67,7 +67,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules.DiagnosticS200
                     lisEmpresasFiltro += "," + itemCompany.codigoEmpresa;
                 }
             }
-            SqlConnectionData mySqlConecctionData = new SqlConnectionData
+            SqlConnectionData mySqlConnectionData = new SqlConnectionData
             {
                 serverInstance = databaseServer,
                 userName = databaseUser,
@@ -75,7 +75,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules.DiagnosticS200
                 database = sourceCompaniesData[0].sqlDatabase
 
             };
-            DataTable result = new ConsultasEmpresaS200().GetEmpresasTestCalcSalesOffers(mySqlConecctionData, lisEmpresasFiltro);
+            DataTable result = new ConsultasEmpresaS200().GetEmpresasTestCalcSalesOffers(mySqlConnectionData, lisEmpresasFiltro);
             // A null table or zero rows leaves the list empty, giving OK.
             if (result != null && result.Rows.Count > 0)
             {

@@ -72,7 +72,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules.DiagnosticS200
             myResult.DiagnosticDescription = this.GetDescription();
             myResult.DiagnosticID = this.GetID();
 
-            SqlConnectionData mySqlConecctionData = new SqlConnectionData
+            SqlConnectionData mySqlConnectionData = new SqlConnectionData
             {
                 serverInstance = databaseServer,
                 userName = databaseUser,
@@ -80,7 +80,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules.DiagnosticS200
                 database = sourceCompaniesData[0].sqlDatabase
 
             };
-            DataTable result = new ConsultasEmpresaS200().GetEmpresasTestCalcSalesOrders(mySqlConecctionData, _lisEmpresasFiltro);
+            DataTable result = new ConsultasEmpresaS200().GetEmpresasTestCalcSalesOrders(mySqlConnectionData, _lisEmpresasFiltro);
             // A null table or zero rows is reported as not customised.
             if (result != null && result.Rows.Count > 0)
             {

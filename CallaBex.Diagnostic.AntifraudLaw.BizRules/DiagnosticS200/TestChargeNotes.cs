@@ -69,13 +69,13 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules.DiagnosticS200
             string list = "";
             // Holds the previous row's pantalla, so a heading is written only when the value
             // changes.
-            string aux = "";
+            string sPantallaAnt = "";
             DiagnosticResult myResult = new DiagnosticResult();
             myResult.DiagnosticName = this.GetName();
             myResult.DiagnosticDescription = this.GetDescription();
             myResult.DiagnosticID = this.GetID();
 
-            SqlConnectionData mySqlConecctionData = new SqlConnectionData
+            SqlConnectionData mySqlConnectionData = new SqlConnectionData
             {
                 serverInstance = databaseServer,
                 userName = databaseUser,
@@ -83,20 +83,20 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules.DiagnosticS200
                 database = sourceCompaniesData[0].sqlDatabase
 
             };
-            DataTable result = new ConsultasEmpresaS200().GetEmpresasTestChargeNotes(mySqlConecctionData, _lisEmpresasFiltro );
+            DataTable result = new ConsultasEmpresaS200().GetEmpresasTestChargeNotes(mySqlConnectionData, _lisEmpresasFiltro );
             if (result != null && result.Rows.Count > 0)
             {
                 foreach (DataRow row in result.Rows)
                 {
                     // Headings are emitted on change, not per distinct value. Rows must arrive
-                    // grouped by pantalla, or the same heading appears again. Because aux starts
+                    // grouped by pantalla, or the same heading appears again. Because sPantallaAnt starts
                     // empty, rows with an empty pantalla before any other value get no heading.
-                    if (aux != row["pantalla"].ToString())
+                    if (sPantallaAnt != row["pantalla"].ToString())
                     {
                         // Each group starts with a <br/>, so consecutive groups are separated by a
                         // blank line.
                         list = list + @"<br/>" + row["pantalla"].ToString() + ": <br/>";
-                        aux = row["pantalla"].ToString();
+                        sPantallaAnt = row["pantalla"].ToString();
                     }
                     
                     // Company lines are added under the most recent heading.

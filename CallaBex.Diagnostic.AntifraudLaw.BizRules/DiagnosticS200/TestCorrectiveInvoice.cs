@@ -68,7 +68,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules.DiagnosticS200
                     lisEmpresasFiltro += "," + itemCompany.codigoEmpresa;
                 }
             }
-            SqlConnectionData mySqlConecctionData = new SqlConnectionData
+            SqlConnectionData mySqlConnectionData = new SqlConnectionData
             {
                 serverInstance = databaseServer,
                 userName = databaseUser,
@@ -76,7 +76,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules.DiagnosticS200
                 database = sourceCompaniesData[0].sqlDatabase
 
             };
-            DataTable result = new ConsultasEmpresaS200().GetEmpresasTestCorrectiveInvoice(mySqlConecctionData, lisEmpresasFiltro);
+            DataTable result = new ConsultasEmpresaS200().GetEmpresasTestCorrectiveInvoice(mySqlConnectionData, lisEmpresasFiltro);
             // A null result or zero rows means every company passes.
             if (result != null && result.Rows.Count > 0)
             {

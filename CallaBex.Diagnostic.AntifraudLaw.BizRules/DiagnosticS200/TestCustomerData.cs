@@ -83,7 +83,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules.DiagnosticS200
             myResult.DiagnosticDescription = this.GetDescription();
             myResult.DiagnosticID = this.GetID();
 
-            SqlConnectionData mySqlConecctionData = new SqlConnectionData
+            SqlConnectionData mySqlConnectionData = new SqlConnectionData
             {
                 serverInstance = databaseServer,
                 userName = databaseUser,
@@ -91,7 +91,7 @@ namespace CallaBex.Diagnostic.AntifraudLaw.BizRules.DiagnosticS200
                 database = sourceCompaniesData[0].sqlDatabase
 
             };
-            DataTable result = new ConsultasEmpresaS200().GetEmpresasTestCustomerData(mySqlConecctionData, _lisEmpresasFiltro, _filtroSql);
+            DataTable result = new ConsultasEmpresaS200().GetEmpresasTestCustomerData(mySqlConnectionData, _lisEmpresasFiltro, _filtroSql);
             // A null table or zero rows means no customisation was found.
             if (result != null && result.Rows.Count > 0)
             {
